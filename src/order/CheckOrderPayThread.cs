@@ -9,6 +9,7 @@ using System.Linq;
 
 namespace Front.order
 {
+    using MySql = Front.db.MySql;
     /// <summary>
     /// Background task that finds locally pending orders the server already shows as paid, marks
     /// them paid through the API and drops them from the pending list.

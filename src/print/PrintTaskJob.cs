@@ -13,7 +13,6 @@ using System.Text.RegularExpressions;
 using MySql.Data.MySqlClient;
 using Front.utils.entity;
 using Front.utils;
-using Printer_ESC.control;
 namespace Front.print
 {
     /// <summary>
@@ -260,7 +259,7 @@ namespace Front.print
             //打印流程一般使用ESC命令，但是基本上所有的厂家都支持了从0坐标直接打印需求。也有的一直没有支持ESC命令。整体算法保持打印位置不变就行。
             //注意减出切刀的距离
             //打印纸长度
-            int mPaperLength = 1024 * 100;
+            int mPaperLength = 1024 * 15;
             /////////重新设置打印
             int bangding = mPrintImageWidth / 100;
             // A print width below 100 would make the scale 0, so the scale never drops below 1.
@@ -268,7 +267,8 @@ namespace Front.print
             {
                 bangding = 1;
             }
-            // bangding is 200 / 100 = 2, so the canvas is 576 x 204800 pixels at 203.2 dpi. The
+            // bangding is 200 / 100 = 2, so the canvas is 576 x 30720 pixels at 203.2 dpi (Mono's
+            // GDI+ draws on no bitmap side longer than 32767 pixels). The
             // height is only an upper bound. Everything in the ticket has to fit inside it, and
             // later only the part down to iPositionX + 80 is used.
             Bitmap drawImage = new Bitmap(mPaperWidth * bangding, mPaperLength * bangding);
