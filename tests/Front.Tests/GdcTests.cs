@@ -16,7 +16,7 @@ using Xunit;
 namespace Front.Tests
 {
     /// <summary>
-    /// Against MariaDB (database gdc, user gdc/gdc on 127.0.0.1, stubs/gdc/schema.sql) and, for the
+    /// Against MariaDB (database gdc_test, user gdc/gdc on 127.0.0.1, stubs/gdc/schema.sql) and, for the
     /// pay check, the cloud stand-in on https://127.0.0.1:5443/.
     /// </summary>
     public class GdcTests
@@ -26,10 +26,7 @@ namespace Front.Tests
 
         public GdcTests()
         {
-            LoginDataHost.IniFile ini = new LoginDataHost.IniFile(Application.StartupPath + "/program_set.ini");
-            ini.IniWritevalue("GDC", "CONNECTION_STRING",
-                Encrypt(Encrypt("Server=@SERVER_IP@;Port=3306;Database=gdc;Uid=gdc;Pwd=gdc;CharSet=utf8mb4")));
-            ini.IniWritevalue("GDC", "SERVER_IP", "127.0.0.1");
+            WriteGdcSettings();
             // A store of their own: other tests leave UserConfig.globalSqlite on a deleted file.
             UserConfig.globalSqlite = new GlobalSqlite(Application.StartupPath + "/gdc-tests.db");
             UserConfig.globalSqlite.InitSqlite();
@@ -86,7 +83,7 @@ namespace Front.Tests
             Front.mysql.MySqlScopeClass db = UserConfig.gdcDb;
             try
             {
-                UserConfig.gdcDb = new Front.mysql.MySqlScopeClass(Encrypt(Encrypt("Server=127.0.0.1;Port=1;Database=gdc;Uid=gdc;Pwd=gdc")));
+                UserConfig.gdcDb = new Front.mysql.MySqlScopeClass(Encrypt(Encrypt("Server=127.0.0.1;Port=1;Database=gdc_test;Uid=gdc;Pwd=gdc")));
                 Assert.False(UserConfig.syncGdcDb());
             }
             finally
@@ -134,6 +131,17 @@ namespace Front.Tests
             }
             Assert.Contains(paid, id => Convert.ToInt64(id) == paidId);
             Assert.DoesNotContain(paid, id => Convert.ToInt64(id) == voidId);
+        }
+
+        /// <summary>
+        /// The [GDC] settings of program_set.ini beside the test host, as the start script writes them.
+        /// </summary>
+        internal static void WriteGdcSettings()
+        {
+            LoginDataHost.IniFile ini = new LoginDataHost.IniFile(Application.StartupPath + "/program_set.ini");
+            ini.IniWritevalue("GDC", "CONNECTION_STRING",
+                Encrypt(Encrypt("Server=@SERVER_IP@;Port=3306;Database=gdc_test;Uid=gdc;Pwd=gdc;CharSet=utf8mb4")));
+            ini.IniWritevalue("GDC", "SERVER_IP", "127.0.0.1");
         }
 
         private static long NewOrderId()
