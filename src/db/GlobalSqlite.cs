@@ -53,7 +53,7 @@ namespace Front.db
             Execute("CREATE TABLE IF NOT EXISTS zbs_log (id INTEGER PRIMARY KEY AUTOINCREMENT, module TEXT, code INTEGER, content TEXT, create_time TEXT)");
             Execute("CREATE TABLE IF NOT EXISTS zbs_online_order (id INTEGER PRIMARY KEY AUTOINCREMENT, order_id INTEGER UNIQUE, order_sn TEXT, gdc_sn INTEGER, mobile TEXT, meal_name TEXT, ticket_num TEXT, create_time INTEGER, total_amount REAL, merchant_id INTEGER, order_info_json TEXT)");
             Execute("CREATE TABLE IF NOT EXISTS zbs_need_pay (order_id INTEGER PRIMARY KEY, gdc_sn INTEGER)");
-            Execute("CREATE TABLE IF NOT EXISTS zbs_print_task (id INTEGER PRIMARY KEY AUTOINCREMENT, order_id INTEGER, order_sn TEXT, printer_ip TEXT, name TEXT, score INTEGER, scheme_id INTEGER, merchant_id INTEGER, print_task_json TEXT, status INTEGER, printer_last_error TEXT, error_count INTEGER, create_time TEXT, update_time TEXT)");
+            Execute("CREATE TABLE IF NOT EXISTS zbs_print_task (id INTEGER PRIMARY KEY AUTOINCREMENT, order_id INTEGER, order_sn TEXT, printer_ip TEXT, name TEXT, score INTEGER, scheme_id INTEGER, merchant_id INTEGER, print_task_json TEXT, status INTEGER, printer_last_error TEXT, create_time TEXT, update_time TEXT)");
         }
 
         public string getConfig(string key)
@@ -206,7 +206,7 @@ namespace Front.db
         public void addPrintTask(long orderId, string orderSn, string printerIp, string name, long score, long schemeId, string json)
         {
             string now = Now();
-            Execute("INSERT INTO zbs_print_task (order_id, order_sn, printer_ip, name, score, scheme_id, merchant_id, print_task_json, status, error_count, create_time, update_time) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, 0, @p9, @p9)",
+            Execute("INSERT INTO zbs_print_task (order_id, order_sn, printer_ip, name, score, scheme_id, merchant_id, print_task_json, status, create_time, update_time) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p9)",
                 orderId, orderSn, printerIp, name, score, schemeId, selectedMerchantId(), json, PRINT_WAIT, now);
         }
 
@@ -229,7 +229,7 @@ namespace Front.db
         /// </summary>
         public void setPrintError(long id, string message, bool retry)
         {
-            Execute("UPDATE zbs_print_task SET status = @p0, printer_last_error = @p1, error_count = error_count + 1, update_time = @p2 WHERE id = @p3",
+            Execute("UPDATE zbs_print_task SET status = @p0, printer_last_error = @p1, update_time = @p2 WHERE id = @p3",
                 retry ? PRINT_WAIT : PRINT_FAILED, message, Now(), id);
         }
 
