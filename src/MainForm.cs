@@ -362,6 +362,7 @@ namespace Front
             {
                 // The old socket is closed before a new one is created, so only the current
                 // store's connection is live.
+                webSocket.Closed -= new EventHandler(WebSocket_Closed);
                 webSocket.Close();
             }
             //
