@@ -18,10 +18,9 @@ namespace Front.db
     /// </summary>
     public class GlobalSqlite : IQueryHandler
     {
-        // Print task status: waiting in the queue, printed, or failed and given up.
+        // Print task status: waiting in the queue, or printed.
         private const int PRINT_WAIT = 0;
         private const int PRINT_DONE = 1;
-        private const int PRINT_FAILED = 2;
 
         // Finished print tasks older than this are removed by delOldPrintTask.
         private const int PRINT_KEEP_DAYS = 7;
@@ -49,22 +48,22 @@ namespace Front.db
         /// </summary>
         public void InitSqlite()
         {
-            Execute("CREATE TABLE IF NOT EXISTS zbs_config (config_key TEXT PRIMARY KEY, config_value TEXT)");
-            Execute("CREATE TABLE IF NOT EXISTS zbs_log (id INTEGER PRIMARY KEY AUTOINCREMENT, module TEXT, code INTEGER, content TEXT, create_time TEXT)");
-            Execute("CREATE TABLE IF NOT EXISTS zbs_online_order (id INTEGER PRIMARY KEY AUTOINCREMENT, order_id INTEGER UNIQUE, order_sn TEXT, gdc_sn INTEGER, mobile TEXT, meal_name TEXT, ticket_num TEXT, create_time INTEGER, total_amount REAL, merchant_id INTEGER, order_info_json TEXT)");
-            Execute("CREATE TABLE IF NOT EXISTS zbs_need_pay (order_id INTEGER PRIMARY KEY, gdc_sn INTEGER)");
-            Execute("CREATE TABLE IF NOT EXISTS zbs_print_task (id INTEGER PRIMARY KEY AUTOINCREMENT, order_id INTEGER, order_sn TEXT, printer_ip TEXT, name TEXT, score INTEGER, scheme_id INTEGER, merchant_id INTEGER, print_task_json TEXT, status INTEGER, printer_last_error TEXT, create_time TEXT, update_time TEXT)");
+            execute("CREATE TABLE IF NOT EXISTS zbs_config (config_key TEXT PRIMARY KEY, config_value TEXT)");
+            execute("CREATE TABLE IF NOT EXISTS zbs_log (id INTEGER PRIMARY KEY AUTOINCREMENT, module TEXT, code INTEGER, content TEXT, create_time TEXT)");
+            execute("CREATE TABLE IF NOT EXISTS zbs_online_order (id INTEGER PRIMARY KEY AUTOINCREMENT, order_id INTEGER UNIQUE, order_sn TEXT, gdc_sn INTEGER, mobile TEXT, meal_name TEXT, ticket_num TEXT, create_time INTEGER, total_amount REAL, merchant_id INTEGER, order_info_json TEXT)");
+            execute("CREATE TABLE IF NOT EXISTS zbs_need_pay (order_id INTEGER PRIMARY KEY, gdc_sn INTEGER)");
+            execute("CREATE TABLE IF NOT EXISTS zbs_print_task (id INTEGER PRIMARY KEY AUTOINCREMENT, order_id INTEGER, order_sn TEXT, printer_ip TEXT, name TEXT, score INTEGER, scheme_id INTEGER, merchant_id INTEGER, print_task_json TEXT, status INTEGER, printer_last_error TEXT, create_time TEXT, update_time TEXT)");
         }
 
         public string getConfig(string key)
         {
-            object v = Scalar("SELECT config_value FROM zbs_config WHERE config_key = @p0", key);
+            object v = scalar("SELECT config_value FROM zbs_config WHERE config_key = @p0", key);
             return v == null || v is DBNull ? "" : v.ToString();
         }
 
         public void setConfig(string key, string value)
         {
-            Execute("INSERT OR REPLACE INTO zbs_config (config_key, config_value) VALUES (@p0, @p1)", key, value);
+            execute("INSERT OR REPLACE INTO zbs_config (config_key, config_value) VALUES (@p0, @p1)", key, value);
         }
 
         /// <summary>
@@ -72,8 +71,8 @@ namespace Front.db
         /// </summary>
         public void addLog(string module, int code, LogMsg msg)
         {
-            Execute("INSERT INTO zbs_log (module, code, content, create_time) VALUES (@p0, @p1, @p2, @p3)",
-                module, code, jsonSerial.Serialize(msg), Now());
+            execute("INSERT INTO zbs_log (module, code, content, create_time) VALUES (@p0, @p1, @p2, @p3)",
+                module, code, jsonSerial.Serialize(msg), now());
         }
 
         /// <summary>
@@ -110,16 +109,17 @@ namespace Front.db
                 values[i] = Convert.ToInt64(ids[i]);
             }
             sql.Append(")");
-            Execute(sql.ToString(), values);
+            execute(sql.ToString(), values);
         }
 
         /// <summary>
         /// Stores an order pulled from the server: a new row, or the row with the same orderId
-        /// updated (its gdc_sn kept). Returns the orderId, or 0 when the data has none.
+        /// updated (its gdc_sn kept); totalAmount (in cents) as total_amount in the invoice's unit.
+        /// Returns the orderId, or 0 when the data has none.
         /// </summary>
         public long syncOrder(Dictionary<string, object> orderInfo)
         {
-            object idValue = Get(orderInfo, "orderId");
+            object idValue = get(orderInfo, "orderId");
             if (idValue == null)
             {
                 return 0;
@@ -129,30 +129,30 @@ namespace Front.db
             {
                 return 0;
             }
-            object merchantId = Get(orderInfo, "merchantId");
-            object createTime = Get(orderInfo, "createTime");
-            object totalAmount = Get(orderInfo, "totalAmount");
+            object merchantId = get(orderInfo, "merchantId");
+            object createTime = get(orderInfo, "createTime");
+            object totalAmount = get(orderInfo, "totalAmount");
             object[] values = new object[]
             {
                 orderId,
-                Text(Get(orderInfo, "orderSn")),
-                Text(Get(orderInfo, "mobile")),
-                mealNames(Get(orderInfo, "orderMealInfoVOList") as object[]),
-                Text(Get(orderInfo, "ticketNum")),
+                text(get(orderInfo, "orderSn")),
+                text(get(orderInfo, "mobile")),
+                mealNames(get(orderInfo, "orderMealInfoVOList") as object[]),
+                text(get(orderInfo, "ticketNum")),
                 createTime == null ? (object)DBNull.Value : Convert.ToInt64(createTime, CultureInfo.InvariantCulture),
-                totalAmount == null ? (object)DBNull.Value : Convert.ToDouble(totalAmount, CultureInfo.InvariantCulture),
+                totalAmount == null ? (object)DBNull.Value : Convert.ToDouble(totalAmount, CultureInfo.InvariantCulture) / 100,
                 merchantId != null ? Convert.ToInt64(merchantId, CultureInfo.InvariantCulture) : selectedMerchantId(),
                 jsonSerial.Serialize(orderInfo)
             };
             lock (dbLock)
             {
-                if (Scalar("SELECT id FROM zbs_online_order WHERE order_id = @p0", orderId) == null)
+                if (scalar("SELECT id FROM zbs_online_order WHERE order_id = @p0", orderId) == null)
                 {
-                    Execute("INSERT INTO zbs_online_order (order_id, order_sn, mobile, meal_name, ticket_num, create_time, total_amount, merchant_id, order_info_json) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8)", values);
+                    execute("INSERT INTO zbs_online_order (order_id, order_sn, mobile, meal_name, ticket_num, create_time, total_amount, merchant_id, order_info_json) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8)", values);
                 }
                 else
                 {
-                    Execute("UPDATE zbs_online_order SET order_sn = @p1, mobile = @p2, meal_name = @p3, ticket_num = @p4, create_time = @p5, total_amount = @p6, merchant_id = @p7, order_info_json = @p8 WHERE order_id = @p0", values);
+                    execute("UPDATE zbs_online_order SET order_sn = @p1, mobile = @p2, meal_name = @p3, ticket_num = @p4, create_time = @p5, total_amount = @p6, merchant_id = @p7, order_info_json = @p8 WHERE order_id = @p0", values);
                 }
             }
             return orderId;
@@ -163,23 +163,23 @@ namespace Front.db
         /// </summary>
         public decimal getLocalId(long orderId)
         {
-            object v = Scalar("SELECT id FROM zbs_online_order WHERE order_id = @p0", orderId);
+            object v = scalar("SELECT id FROM zbs_online_order WHERE order_id = @p0", orderId);
             return v == null ? 0 : Convert.ToDecimal(v);
         }
 
         public DataSet getOrderById(long orderId)
         {
-            return ToDataSet(Query("SELECT * FROM zbs_online_order WHERE order_id = @p0", orderId));
+            return toDataSet(Query("SELECT * FROM zbs_online_order WHERE order_id = @p0", orderId));
         }
 
         public DataSet getOrderByLocalId(long localId)
         {
-            return ToDataSet(Query("SELECT * FROM zbs_online_order WHERE id = @p0", localId));
+            return toDataSet(Query("SELECT * FROM zbs_online_order WHERE id = @p0", localId));
         }
 
         public void setGdcSn(long localId, long gdcSn)
         {
-            Execute("UPDATE zbs_online_order SET gdc_sn = @p0 WHERE id = @p1", gdcSn, localId);
+            execute("UPDATE zbs_online_order SET gdc_sn = @p0 WHERE id = @p1", gdcSn, localId);
         }
 
         /// <summary>
@@ -187,17 +187,17 @@ namespace Front.db
         /// </summary>
         public void addNeedPay(long orderId, long gdcSn)
         {
-            Execute("INSERT OR REPLACE INTO zbs_need_pay (order_id, gdc_sn) VALUES (@p0, @p1)", orderId, gdcSn);
+            execute("INSERT OR REPLACE INTO zbs_need_pay (order_id, gdc_sn) VALUES (@p0, @p1)", orderId, gdcSn);
         }
 
         public DataSet getNeedPayList()
         {
-            return ToDataSet(Query("SELECT order_id, gdc_sn FROM zbs_need_pay ORDER BY order_id"));
+            return toDataSet(Query("SELECT order_id, gdc_sn FROM zbs_need_pay ORDER BY order_id"));
         }
 
         public void removeNeedPay(long orderId, long invno)
         {
-            Execute("DELETE FROM zbs_need_pay WHERE order_id = @p0 AND gdc_sn = @p1", orderId, invno);
+            execute("DELETE FROM zbs_need_pay WHERE order_id = @p0 AND gdc_sn = @p1", orderId, invno);
         }
 
         /// <summary>
@@ -205,9 +205,8 @@ namespace Front.db
         /// </summary>
         public void addPrintTask(long orderId, string orderSn, string printerIp, string name, long score, long schemeId, string json)
         {
-            string now = Now();
-            Execute("INSERT INTO zbs_print_task (order_id, order_sn, printer_ip, name, score, scheme_id, merchant_id, print_task_json, status, create_time, update_time) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p9)",
-                orderId, orderSn, printerIp, name, score, schemeId, selectedMerchantId(), json, PRINT_WAIT, now);
+            execute("INSERT INTO zbs_print_task (order_id, order_sn, printer_ip, name, score, scheme_id, merchant_id, print_task_json, status, create_time, update_time) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p9)",
+                orderId, orderSn, printerIp, name, score, schemeId, selectedMerchantId(), json, PRINT_WAIT, now());
         }
 
         /// <summary>
@@ -215,22 +214,22 @@ namespace Front.db
         /// </summary>
         public DataSet getNeedPrintTask()
         {
-            return ToDataSet(Query("SELECT id, order_id, order_sn, printer_ip, name, score, scheme_id, merchant_id, print_task_json, printer_last_error FROM zbs_print_task WHERE status = @p0 ORDER BY id", PRINT_WAIT));
+            return toDataSet(Query("SELECT id, order_id, order_sn, printer_ip, name, score, scheme_id, merchant_id, print_task_json, printer_last_error FROM zbs_print_task WHERE status = @p0 ORDER BY id", PRINT_WAIT));
         }
 
         public void setPrintSuccess(long id)
         {
-            Execute("UPDATE zbs_print_task SET status = @p0, update_time = @p1 WHERE id = @p2", PRINT_DONE, Now(), id);
+            execute("UPDATE zbs_print_task SET status = @p0, update_time = @p1 WHERE id = @p2", PRINT_DONE, now(), id);
         }
 
         /// <summary>
-        /// Keeps message as the task's last error. With retry the task stays in the queue and is
-        /// tried again next round; without it the task leaves the queue as failed.
+        /// Keeps message as the task's last error; the task stays in the queue and is tried again
+        /// next round.
         /// </summary>
         public void setPrintError(long id, string message, bool retry)
         {
-            Execute("UPDATE zbs_print_task SET status = @p0, printer_last_error = @p1, update_time = @p2 WHERE id = @p3",
-                retry ? PRINT_WAIT : PRINT_FAILED, message, Now(), id);
+            execute("UPDATE zbs_print_task SET printer_last_error = @p0, update_time = @p1 WHERE id = @p2",
+                message, now(), id);
         }
 
         /// <summary>
@@ -238,8 +237,8 @@ namespace Front.db
         /// </summary>
         public int reDoPrint(long orderId)
         {
-            return Execute("UPDATE zbs_print_task SET status = @p0, printer_last_error = NULL, update_time = @p1 WHERE order_id = @p2 AND status = @p3",
-                PRINT_WAIT, Now(), orderId, PRINT_DONE);
+            return execute("UPDATE zbs_print_task SET status = @p0, printer_last_error = NULL, update_time = @p1 WHERE order_id = @p2 AND status = @p3",
+                PRINT_WAIT, now(), orderId, PRINT_DONE);
         }
 
         /// <summary>
@@ -247,15 +246,15 @@ namespace Front.db
         /// </summary>
         public void clearPrint()
         {
-            Execute("DELETE FROM zbs_print_task WHERE status = @p0", PRINT_WAIT);
+            execute("DELETE FROM zbs_print_task WHERE status = @p0", PRINT_WAIT);
         }
 
         /// <summary>
-        /// Removes finished tasks (printed or given up) not touched for PRINT_KEEP_DAYS days.
+        /// Removes printed tasks not touched for PRINT_KEEP_DAYS days.
         /// </summary>
         public void delOldPrintTask()
         {
-            Execute("DELETE FROM zbs_print_task WHERE status <> @p0 AND update_time < @p1",
+            execute("DELETE FROM zbs_print_task WHERE status <> @p0 AND update_time < @p1",
                 PRINT_WAIT, DateTime.Now.AddDays(-PRINT_KEEP_DAYS).ToString("yyyy-MM-dd HH:mm:ss.fff"));
         }
 
@@ -263,14 +262,14 @@ namespace Front.db
         {
             lock (dbLock)
             {
-                using (SqliteConnection conn = Open())
-                using (SqliteCommand cmd = Command(conn, sql, values))
+                using (SqliteConnection conn = open())
+                using (SqliteCommand cmd = command(conn, sql, values))
                 using (SqliteDataReader reader = cmd.ExecuteReader())
                 {
                     DataTable table = new DataTable();
                     for (int i = 0; i < reader.FieldCount; i++)
                     {
-                        table.Columns.Add(reader.GetName(i), ColumnType(reader.GetDataTypeName(i)));
+                        table.Columns.Add(reader.GetName(i), columnType(reader.GetDataTypeName(i)));
                     }
                     object[] row = new object[reader.FieldCount];
                     while (reader.Read())
@@ -283,12 +282,12 @@ namespace Front.db
             }
         }
 
-        private int Execute(string sql, params object[] values)
+        private int execute(string sql, params object[] values)
         {
             lock (dbLock)
             {
-                using (SqliteConnection conn = Open())
-                using (SqliteCommand cmd = Command(conn, sql, values))
+                using (SqliteConnection conn = open())
+                using (SqliteCommand cmd = command(conn, sql, values))
                 {
                     return cmd.ExecuteNonQuery();
                 }
@@ -298,19 +297,19 @@ namespace Front.db
         /// <summary>
         /// The first column of the first row, null when there is no row.
         /// </summary>
-        private object Scalar(string sql, params object[] values)
+        private object scalar(string sql, params object[] values)
         {
             lock (dbLock)
             {
-                using (SqliteConnection conn = Open())
-                using (SqliteCommand cmd = Command(conn, sql, values))
+                using (SqliteConnection conn = open())
+                using (SqliteCommand cmd = command(conn, sql, values))
                 {
                     return cmd.ExecuteScalar();
                 }
             }
         }
 
-        private SqliteConnection Open()
+        private SqliteConnection open()
         {
             lock (initLock)
             {
@@ -325,7 +324,7 @@ namespace Front.db
             return conn;
         }
 
-        private static SqliteCommand Command(SqliteConnection conn, string sql, object[] values)
+        private static SqliteCommand command(SqliteConnection conn, string sql, object[] values)
         {
             SqliteCommand cmd = conn.CreateCommand();
             cmd.CommandText = sql;
@@ -336,7 +335,7 @@ namespace Front.db
             return cmd;
         }
 
-        private static Type ColumnType(string declared)
+        private static Type columnType(string declared)
         {
             switch ((declared ?? "").ToUpperInvariant())
             {
@@ -351,20 +350,20 @@ namespace Front.db
             }
         }
 
-        private static DataSet ToDataSet(DataTable table)
+        private static DataSet toDataSet(DataTable table)
         {
             DataSet ds = new DataSet();
             ds.Tables.Add(table);
             return ds;
         }
 
-        private static object Get(Dictionary<string, object> d, string key)
+        private static object get(Dictionary<string, object> d, string key)
         {
             object v;
             return d != null && d.TryGetValue(key, out v) ? v : null;
         }
 
-        private static object Text(object v)
+        private static object text(object v)
         {
             return v == null ? (object)DBNull.Value : Convert.ToString(v, CultureInfo.InvariantCulture);
         }
@@ -382,7 +381,7 @@ namespace Front.db
                     Dictionary<string, object> meal = m as Dictionary<string, object>;
                     if (meal != null)
                     {
-                        names.Add(Convert.ToString(Get(meal, "mealName")) + "*" + Convert.ToString(Get(meal, "quantity")));
+                        names.Add(Convert.ToString(get(meal, "mealName")) + "*" + Convert.ToString(get(meal, "quantity")));
                     }
                 }
             }
@@ -394,7 +393,7 @@ namespace Front.db
             return UserConfig.selectMerchantEntity == null ? 0 : UserConfig.selectMerchantEntity.merchantId;
         }
 
-        private static string Now()
+        private static string now()
         {
             return DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff");
         }

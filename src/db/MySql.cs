@@ -2,7 +2,7 @@ using System;
 using System.Data;
 using Front.utils;
 
-namespace Front.db
+namespace Front
 {
     /// <summary>
     /// Reads from the point-of-sale (GDC) database through UserConfig.gdcDb.

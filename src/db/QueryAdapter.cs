@@ -24,6 +24,9 @@ namespace Front.db
 
         public int GetPageSize { get; set; } = 100;
 
+        /// <summary>
+        /// Set by MainForm, always false: no total count is asked for.
+        /// </summary>
         public bool GetIsTotal { get; set; }
 
         public string GetKeyName { get; set; }
@@ -110,13 +113,6 @@ namespace Front.db
                 {
                     table.Rows.RemoveAt(table.Rows.Count - 1);
                 }
-                long total = -1;
-                if (GetIsTotal)
-                {
-                    DataTable count = QueryHandler.Query("SELECT COUNT(*) FROM " + quote(GetTableName) + where, values.ToArray());
-                    total = Convert.ToInt64(count.Rows[0][0]);
-                }
-
                 _queryColumns = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
                 foreach (DataColumn dc in table.Columns)
                 {
@@ -136,26 +132,13 @@ namespace Front.db
                 grid.DataSource = ds.Tables["RETURNLIST"];
 
                 grid.ThePager.PageIndex = _pageIndex;
-                if (total >= 0)
-                {
-                    grid.ThePager.PageCount = (int)((total + GetPageSize - 1) / GetPageSize);
-                    grid.ThePager.HasNextPage = _pageIndex < grid.ThePager.PageCount;
-                }
-                else
-                {
-                    grid.ThePager.PageCount = hasNext ? 0 : _pageIndex;
-                    grid.ThePager.HasNextPage = hasNext;
-                }
+                grid.ThePager.PageCount = hasNext ? 0 : _pageIndex;
+                grid.ThePager.HasNextPage = hasNext;
 
                 int rows = table.Rows.Count;
-                string text = UserConfig.langRes.GetString("QuerAdapter_List_Page_Total_Header_Text") + _pageIndex
+                grid.TheCounter.Text = UserConfig.langRes.GetString("QuerAdapter_List_Page_Total_Header_Text") + _pageIndex
                     + "  " + UserConfig.langRes.GetString("QueryAdapter_List_Index_Header_Text") + ":"
                     + (rows == 0 ? "0-0" : (offset + 1) + "-" + (offset + rows));
-                if (total >= 0)
-                {
-                    text += "  " + UserConfig.langRes.GetString("QueryAdapter_List_Total_Header_Text") + total;
-                }
-                grid.TheCounter.Text = text;
             }
             catch (Exception ex)
             {
@@ -195,17 +178,13 @@ namespace Front.db
             StringBuilder finds = new StringBuilder();
             foreach (QueryFind f in _finds)
             {
-                if (string.IsNullOrEmpty(f.ColumnName))
-                {
-                    continue;
-                }
                 if (finds.Length > 0)
                 {
                     finds.Append(" ").Append(string.IsNullOrEmpty(f.LJFF1) ? "AND" : f.LJFF1).Append(" ");
                 }
                 string op = string.IsNullOrEmpty(f.Operation) ? "=" : f.Operation;
                 finds.Append(quote(f.ColumnName)).Append(" ").Append(op).Append(" @p").Append(values.Count);
-                values.Add(op.Trim().Equals("like", StringComparison.OrdinalIgnoreCase) ? "%" + f.KeyWord + "%" : (object)f.KeyWord);
+                values.Add(f.KeyWord);
             }
             List<string> parts = new List<string>();
             if (finds.Length > 0)

@@ -9,7 +9,6 @@ using System.Linq;
 
 namespace Front.order
 {
-    using MySql = Front.db.MySql;
     /// <summary>
     /// Background task that finds locally pending orders the server already shows as paid, marks
     /// them paid through the API and drops them from the pending list.
@@ -39,7 +38,10 @@ namespace Front.order
                 {
                     // Nothing is checked until the server database sync reports success.
                     if (!UserConfig.syncGdcDb())
+                    {
+                        base.ResetEvent.WaitOne();
                         continue;
+                    }
                     DataSet ds = UserConfig.globalSqlite.getNeedPayList();
                     string invnoStr = "";
                     //获得gdc_sn对应的订单信息

@@ -20,8 +20,7 @@ namespace Front.utils
         }
 
         /// <summary>
-        /// Signs in, keeps the token in RemoteApiService.token and the account's stores in
-        /// UserConfig.merchantList, and returns the stores.
+        /// Signs in, keeps the token in RemoteApiService.token and returns the account's stores.
         /// </summary>
         public List<MerchantEntity> login(string account, string password)
         {
@@ -42,7 +41,6 @@ namespace Front.utils
                 list.Add(merchant);
             }
             RemoteApiService.token = Convert.ToString(data["token"]);
-            UserConfig.merchantList = list;
             return list;
         }
 

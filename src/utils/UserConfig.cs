@@ -59,10 +59,13 @@ namespace Front.utils
         /// </summary>
         public static Front.mysql.MySqlScopeClass gdcDb;
 
+        // Whether the failure that lasts now is already logged.
+        private static bool gdcFailureLogged;
+
         /// <summary>
         /// Makes gdcDb from program_set.ini [GDC] (CONNECTION_STRING, encrypted; SERVER_IP for
         /// @SERVER_IP@) on first use, and answers whether the database answers. Not set or not
-        /// reachable is logged and answers false.
+        /// reachable answers false; it is logged once while it lasts.
         /// </summary>
         public static bool syncGdcDb()
         {
@@ -74,7 +77,7 @@ namespace Front.utils
                     string connection = ini.IniReadvalue("GDC", "CONNECTION_STRING");
                     if (string.IsNullOrEmpty(connection))
                     {
-                        Log.LogError("GDC: program_set.ini has no [GDC] CONNECTION_STRING");
+                        logGdcFailure("GDC: program_set.ini has no [GDC] CONNECTION_STRING");
                         return false;
                     }
                     Front.mysql.MySqlScopeClass db = new Front.mysql.MySqlScopeClass(connection);
@@ -85,12 +88,22 @@ namespace Front.utils
                 {
                     gdcDb.ExecuteInt32("SELECT 1");
                 }
+                gdcFailureLogged = false;
                 return true;
             }
             catch (Exception ex)
             {
-                Log.LogError("GDC: " + ex.Message);
+                logGdcFailure("GDC: " + ex.Message);
                 return false;
+            }
+        }
+
+        private static void logGdcFailure(string message)
+        {
+            if (!gdcFailureLogged)
+            {
+                Log.LogError(message);
+                gdcFailureLogged = true;
             }
         }
 

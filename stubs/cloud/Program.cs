@@ -569,8 +569,10 @@ class Cloud
                     client.Outbox.Writer.TryWrite(Now().ToString());
                     break;
                 case 100:
+                    // Pull: what came after the cursor ("time", seconds; "0" is the start).
+                    long after = msg["time"] == null ? 0 : Long(msg["time"]) * 1000;
                     replies.Add(OrderList(orders
-                        .Where(o => Long(o["merchantId"]) == merchantId && !ackedOrderIds.Contains(Long(o["orderId"])))
+                        .Where(o => Long(o["merchantId"]) == merchantId && !ackedOrderIds.Contains(Long(o["orderId"])) && Long(o["createTime"]) > after)
                         .OrderBy(o => Long(o["createTime"])).ThenBy(o => Long(o["orderId"])).Take(10)));
                     break;
                 case 110:

@@ -101,10 +101,8 @@ namespace Front.Tests
 
             // A store switch changes the find's keyword; a fresh load drops the filter.
             merchant.KeyWord = "12";
-            qa.GetIsTotal = true;
             qa.DoSearch(grid, 1, false, "order_id", true, false);
             Assert.Equal(new long[] { 2001 }, OrderIds(grid));
-            Assert.Equal("当前页:1  序号:1-1  总数:1", grid.TheCounter.Text);
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using Front.db;
 using Front.utils;
@@ -44,7 +45,7 @@ namespace Front.Tests
             o.Add("ticketNum", "A" + orderId);
             o.Add("mobile", mobile);
             o.Add("createTime", createTime);
-            o.Add("totalAmount", 12.5m);
+            o.Add("totalAmount", 1250);
             o.Add("orderMealInfoVOList", new object[] { meal });
             return o;
         }
@@ -66,19 +67,18 @@ namespace Front.Tests
             long kitchen = Convert.ToInt64(queue.Rows[0]["id"]);
             long bar = Convert.ToInt64(queue.Rows[1]["id"]);
 
-            // A failed print with retry stays queued and shows its error; without retry it leaves.
+            // A failed print stays queued and shows its error.
             _store.setPrintError(kitchen, "打印机连接失败[127.0.0.1]", true);
-            _store.setPrintError(bar, "bad data", false);
             queue = Queue();
-            Assert.Equal(1, queue.Rows.Count);
+            Assert.Equal(2, queue.Rows.Count);
             Assert.Equal("打印机连接失败[127.0.0.1]", queue.Rows[0]["printer_last_error"]);
 
             _store.setPrintSuccess(kitchen);
-            Assert.Equal(0, Queue().Rows.Count);
+            Assert.Equal(bar, Convert.ToInt64(Queue().Rows.Cast<DataRow>().Single()["id"]));
 
             // Only printed tasks are queued again.
             Assert.Equal(1, _store.reDoPrint(1));
-            Assert.Equal(kitchen, Convert.ToInt64(Queue().Rows[0]["id"]));
+            Assert.Equal(2, Queue().Rows.Count);
             Assert.Equal(0, _store.reDoPrint(2));
 
             _store.clearPrint();

@@ -29,6 +29,7 @@ namespace Front.Tests
         {
             _ini.IniWritevalue("api", "remote_host", "https://127.0.0.1:5443/");
             _ini.IniWritevalue("main", "select_merchant_id", "12");
+            _ini.IniWritevalue("ZBS", "SYNC_INIT_START", "1");
             GdcTests.WriteGdcSettings();
             UserConfig.globalSqlite = new GlobalSqlite(_path);
             UserConfig.selectMerchantEntity = null;
@@ -52,7 +53,7 @@ namespace Front.Tests
         {
             _form = new MainForm();
             call("loadLocalConfig");
-            new ApiService().login("demo", "demo123");
+            UserConfig.merchantList = new ApiService().login("demo", "demo123");
             // Added while the program is away: only the timer's pull brings it.
             long pulledId = newServerOrder();
             call("loadMerchantInfo");

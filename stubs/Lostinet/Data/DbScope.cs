@@ -75,11 +75,6 @@ namespace Lostinet.Data
             return SafeScopeConnection.EnterQuery();
         }
 
-        public DbScope EnterQuery(EnterQuery_Default def)
-        {
-            return SafeScopeConnection.EnterQuery(def);
-        }
-
         /// <summary>Leaves this scope when it is entered, or else the connection's current scope.</summary>
         public void LeaveQuery()
         {

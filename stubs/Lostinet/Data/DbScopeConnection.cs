@@ -123,29 +123,6 @@ namespace Lostinet.Data
             return Enter(CreateScope(), false, null);
         }
 
-        /// <summary>
-        /// A query scope that first sets the isolation level with the standard SQL statement
-        /// (SET TRANSACTION ISOLATION LEVEL ...); Default sets nothing.
-        /// </summary>
-        public DbScope EnterQuery(EnterQuery_Default def)
-        {
-            DbScope scope = EnterQuery();
-            if (def == EnterQuery_Default.Default)
-                return scope;
-            string[] levels = { null, "READ UNCOMMITTED", "READ COMMITTED", "REPEATABLE READ", "SERIALIZABLE" };
-            try
-            {
-                using (IDbCommand cmd = CreateCommand("SET TRANSACTION ISOLATION LEVEL " + levels[(int)def]))
-                    cmd.ExecuteNonQuery();
-            }
-            catch
-            {
-                scope.Dispose();
-                throw;
-            }
-            return scope;
-        }
-
         public DbScope BeginTransaction()
         {
             return Enter(CreateScope(), true, null);
