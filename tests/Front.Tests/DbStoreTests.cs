@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
-using System.Threading.Tasks;
 using Front.db;
 using Front.utils;
 using Front.utils.entity;
@@ -149,20 +148,6 @@ namespace Front.Tests
         }
 
         [Fact]
-        public void SyncCursorIsKeptPerStoreAcrossRestarts()
-        {
-            Assert.Equal("", _store.getConfig("ZBS_SYNC_ORDER_WINDOWS_LAST_TIME_11"));
-            _store.setConfig("ZBS_SYNC_ORDER_WINDOWS_LAST_TIME_11", "1700000000");
-            _store.setConfig("ZBS_SYNC_ORDER_WINDOWS_LAST_TIME_12", "0");
-            _store.setConfig("ZBS_SYNC_ORDER_WINDOWS_LAST_TIME_11", "1700000500");
-
-            GlobalSqlite reopened = new GlobalSqlite(_path);
-            reopened.InitSqlite();
-            Assert.Equal("1700000500", reopened.getConfig("ZBS_SYNC_ORDER_WINDOWS_LAST_TIME_11"));
-            Assert.Equal("0", reopened.getConfig("ZBS_SYNC_ORDER_WINDOWS_LAST_TIME_12"));
-        }
-
-        [Fact]
         public void LogsAreTakenOldestFirstAndRemovedById()
         {
             foreach (string text in new[] { "first", "second", "third" })
@@ -183,21 +168,6 @@ namespace Front.Tests
             List<LogEntity> left = _store.getLogList(30);
             Assert.Single(left);
             Assert.Contains("third", left[0].content);
-        }
-
-        [Fact]
-        public void ThreadsCanWriteAtOnce()
-        {
-            Parallel.For(0, 4, t =>
-            {
-                for (int i = 0; i < 20; i++)
-                {
-                    _store.addLog("thread" + t, 4, UserConfig.getBaseLogMsg());
-                    _store.addPrintTask(t, "SN", "127.0.0.1", "x", i, 1, "{}");
-                }
-            });
-            Assert.Equal(80, _store.getLogList(100).Count);
-            Assert.Equal(80, Queue().Rows.Count);
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Security.Cryptography;
@@ -57,15 +58,29 @@ namespace Front.Tests
             // A meal without names per language keeps its own name.
             Assert.Equal("Cola", items.Rows[1]["Name0"]);
             Assert.Contains(NeedPay(), r => Convert.ToInt64(r["order_id"]) == orderId && Convert.ToInt64(r["gdc_sn"]) == invno);
+        }
 
-            // The invoice list (MainForm's GDCQa) shows it first; a double-click reads "invNo".
-            EmicroWin.EmiDataGrid grid = new EmicroWin.EmiDataGrid();
-            QueryAdapter qa = new QueryAdapter();
-            qa.GetTableName = "invoice";
-            qa.QueryHandler = new MySqlQueryService();
-            qa.DoSearch(grid, 1, false, "RID", true, false);
-            Assert.Equal(invno, Convert.ToInt64(grid.SelectRow["invNo"]));
-            Assert.Equal(12.5m, Convert.ToDecimal(grid.SelectRow["InvTotal"]));
+        [Fact]
+        public void InvoiceListShowsTheNewestFirstAndADoubleClickItsItems()
+        {
+            long localId = StoreOrder(NewOrderId(), "2");
+            new SyncOrder().syncOrder(localId);
+            long invno = GdcSn(localId);
+
+            using (MainForm form = new MainForm())
+            {
+                MainFormTests.Call(form, "loadGDCList");
+                EmicroWin.EmiDataGrid grid = MainFormTests.Field<EmicroWin.EmiDataGrid>(form, "emiDataGrid2");
+                Assert.Equal(invno, Convert.ToInt64(grid.SelectRow["invNo"]));
+                Assert.Equal(12.5m, Convert.ToDecimal(grid.SelectRow["InvTotal"]));
+
+                MainFormTests.Call(form, "emiDataGrid2_DoubleClick", grid.thedataGrid, EventArgs.Empty);
+
+                string items = MainFormTests.Field<RichTextBox>(form, "richTextBox1").Text;
+                Assert.StartsWith("行数:2", items);
+                Assert.Contains("Name0:汉堡", items);
+                Assert.Contains("Name1:Burger", items);
+            }
         }
 
         [Fact]
@@ -78,13 +93,22 @@ namespace Front.Tests
         }
 
         [Fact]
-        public void UnreachableDatabaseAnswersFalse()
+        public void UnreachableDatabaseAnswersFalseAndIsLoggedOnceWhileItLasts()
         {
             Front.mysql.MySqlScopeClass db = UserConfig.gdcDb;
+            int before = ErrorLines();
             try
             {
-                UserConfig.gdcDb = new Front.mysql.MySqlScopeClass(Encrypt(Encrypt("Server=127.0.0.1;Port=1;Database=gdc_test;Uid=gdc;Pwd=gdc")));
+                UserConfig.gdcDb = Unreachable();
                 Assert.False(UserConfig.syncGdcDb());
+                Assert.False(UserConfig.syncGdcDb());
+                Assert.Equal(before + 1, ErrorLines());
+
+                UserConfig.gdcDb = db;
+                Assert.True(UserConfig.syncGdcDb());
+                UserConfig.gdcDb = Unreachable();
+                Assert.False(UserConfig.syncGdcDb());
+                Assert.Equal(before + 2, ErrorLines());
             }
             finally
             {
@@ -111,12 +135,20 @@ namespace Front.Tests
             UserConfig.gdcDb.ExecuteNonQuery("INSERT INTO invoice_payment (invno, Amount) VALUES (@p0, 12.5), (@p1, 12.5)", paidInv, voidInv);
             UserConfig.gdcDb.ExecuteNonQuery("UPDATE invoice SET Void = 9 WHERE invno = @p0", voidInv);
 
-            // One pass: the loop ends at its wait once StopTask has been called.
+            // A pass that finds GDC unreachable waits for its wake-up, as every pass does.
+            Front.mysql.MySqlScopeClass db = UserConfig.gdcDb;
+            UserConfig.gdcDb = Unreachable();
             CheckOrderPayThread task = new CheckOrderPayThread();
             Thread thread = new Thread(task.ExcuteTask);
             thread.Start();
-            for (int i = 0; i < 100 && NeedPay().Any(r => Convert.ToInt64(r["order_id"]) == paidId); i++)
-                Thread.Sleep(200);
+            Thread.Sleep(1000);
+            UserConfig.gdcDb = db;
+            Thread.Sleep(1500);
+            Assert.Contains(NeedPay(), r => Convert.ToInt64(r["order_id"]) == paidId);
+
+            // Woken, as timer1_Tick does every 5 ticks; the loop ends at its wait once StopTask has been called.
+            task.ResetEvent.Set();
+            MainFormTests.WaitFor(() => !NeedPay().Any(r => Convert.ToInt64(r["order_id"]) == paidId));
             task.StopTask();
             thread.Join();
 
@@ -144,7 +176,20 @@ namespace Front.Tests
             ini.IniWritevalue("GDC", "SERVER_IP", "127.0.0.1");
         }
 
-        private static long NewOrderId()
+        /// <summary>A GDC database that refuses at once.</summary>
+        private static Front.mysql.MySqlScopeClass Unreachable()
+        {
+            return new Front.mysql.MySqlScopeClass(Encrypt(Encrypt("Server=127.0.0.1;Port=1;Database=gdc_test;Uid=gdc;Pwd=gdc")));
+        }
+
+        /// <summary>The GDC lines of today's error log beside Front.exe.</summary>
+        private static int ErrorLines()
+        {
+            string log = Path.Combine(Path.GetDirectoryName(typeof(Log).Assembly.Location), "log", DateTime.Now.ToString("yyyy-MM-dd") + "_error.log");
+            return File.Exists(log) ? File.ReadAllLines(log).Count(l => l.Contains(" GDC: ")) : 0;
+        }
+
+        internal static long NewOrderId()
         {
             return 7000000000000L + (Guid.NewGuid().GetHashCode() & 0x7fffffff);
         }
@@ -158,7 +203,7 @@ namespace Front.Tests
         /// <summary>
         /// An order of store 11 for 12.50: a burger named per language and a cola.
         /// </summary>
-        private static Dictionary<string, object> NewOrder(long orderId, string payStatus)
+        internal static Dictionary<string, object> NewOrder(long orderId, string payStatus)
         {
             Dictionary<string, object> burger = new Dictionary<string, object>
             {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Front.login;
@@ -59,12 +60,15 @@ namespace Front.Tests
         }
 
         [Fact]
-        public void EmptyPasswordStaysOpen()
+        public void EmptyPasswordIsAskedForWithoutSigningIn()
         {
             using (LoginForm form = new LoginForm())
             {
                 clickLogin(form, "demo", "");
                 Assert.Equal(DialogResult.None, form.DialogResult);
+                // The tip names the missing field; a refused sign-in would show the server's message.
+                string password = UserConfig.langRes.GetString("LoginForm_Password_Text");
+                Assert.Contains(Application.OpenForms.OfType<EmicroBobForm.Tip>(), t => t.Controls[0].Text == password);
             }
         }
 

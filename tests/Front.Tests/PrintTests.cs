@@ -60,6 +60,27 @@ namespace Front.Tests
             RunOnce(task, done);
         }
 
+        /// <summary>
+        /// What the printer stand-in received since the given time, one connection a file (tests/run
+        /// gives its folder in PRINTER_OUT).
+        /// </summary>
+        internal static byte[][] Printed(DateTime since)
+        {
+            return Directory.GetFiles(Environment.GetEnvironmentVariable("PRINTER_OUT"), "*.bin")
+                .Where(f => File.GetLastWriteTime(f) >= since).Select(File.ReadAllBytes).ToArray();
+        }
+
+        /// <summary>Whether the bytes hold a raster block (GS v 0), as a drawn ticket is sent.</summary>
+        internal static bool IsRaster(byte[] data)
+        {
+            return Contains(data, new byte[] { 0x1D, 0x76, 0x30 });
+        }
+
+        private static bool Contains(byte[] data, byte[] part)
+        {
+            return BitConverter.ToString(data).Contains(BitConverter.ToString(part));
+        }
+
         private static string Command(string ip)
         {
             // ESC @ then "Hi\n".
@@ -69,12 +90,14 @@ namespace Front.Tests
         [Fact]
         public void ServerCommandIsPrintedAndAcked()
         {
+            DateTime started = DateTime.Now;
             UserConfig.globalSqlite.addPrintTask(901, "SN901", "127.0.0.1", "Kitchen", 41, 1101, Command("127.0.0.1"));
 
-            RunPrinter(() => Queue().Length == 0);
+            RunPrinter(() => Queue().Length == 0 && Printed(started).Length > 0);
 
             Assert.Empty(Queue());
             Assert.Equal(new List<long> { 41 }, _acks);
+            Assert.Contains(Printed(started), b => Contains(b, new byte[] { 0x1B, 0x40, (byte)'H', (byte)'i', 0x0A }));
         }
 
         [Fact]

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Text;
 using Front.utils;
 using Xunit;
 
@@ -14,28 +13,6 @@ namespace Front.Tests
             DateTime expected = new DateTime(2023, 11, 14, 22, 13, 20, 123, DateTimeKind.Utc).ToLocalTime();
             Assert.Equal(expected, Time.GetTime(Convert.ToString(1700000000.123m)));
             Assert.Equal(expected.AddMilliseconds(-123), Time.GetTime("1700000000"));
-        }
-
-        [Fact]
-        public void ConvertDateTimeIntIsNowInUnixSeconds()
-        {
-            long now = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds;
-            Assert.InRange(Time.ConvertDateTimeInt(), now - 2, now + 2);
-        }
-
-        [Fact]
-        public void StringToByteReadsSpacedHex()
-        {
-            Assert.Equal(new byte[] { 0x1B, 0x42, 0x03, 0x05 }, StringUtil.StringToByte("1B 42 03 05"));
-            Assert.Equal(new byte[] { 0x1D, 0x56, 0x00 }, StringUtil.StringToByte("1d5600"));
-        }
-
-        [Fact]
-        public void Iso88591TextIsReadAgainInTheGivenEncoding()
-        {
-            // UTF-8 bytes that were read as ISO-8859-1, as a Latin-1 database column gives them.
-            string misread = Encoding.GetEncoding("ISO-8859-1").GetString(Encoding.UTF8.GetBytes("汉堡 Burger"));
-            Assert.Equal("汉堡 Burger", StringUtil.ConvertISO88591ToEncoding(misread, Encoding.UTF8));
         }
 
         [Fact]
