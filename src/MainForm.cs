@@ -861,10 +861,11 @@ namespace Front
                                 if (orderIdList.Count >= 10)
                                 {//继续拉取
                                     // A batch of 10 or more synced orders suggests more are
-                                    // waiting. Setting the count to 57 makes the next pull fire 3
-                                    // counted ticks later instead of about a minute, and the
-                                    // cursor stays where it is.
-                                    this._timerTickCount = 57;
+                                    // waiting. Setting the count to 57, on the UI thread where
+                                    // timer1_Tick counts it, makes the next pull fire 3 counted
+                                    // ticks later instead of about a minute, and the cursor stays
+                                    // where it is.
+                                    this.BeginInvoke(new doVoidHandler(delegate { this._timerTickCount = 57; }));
                                 }
                                 else
                                 {
@@ -931,8 +932,8 @@ namespace Front
         QueryFind onLineOrderMerchant = new QueryFind();
         /// <summary>
         /// The adapter is built once. The store filter keyword is refreshed on every access, so a
-        /// store switch changes the query without rebuilding the adapter. Reading it with no
-        /// selected store throws.
+        /// store switch changes the query without rebuilding the adapter. With no selected store
+        /// it filters on store 0, so the list is empty.
         /// </summary>
         protected QueryAdapter OnlineQa
         {
@@ -953,7 +954,7 @@ namespace Front
                     onLineOrderMerchant.Operation = "=";
                     _onlineQa.AddFind(onLineOrderMerchant);
                 }
-                onLineOrderMerchant.KeyWord = UserConfig.selectMerchantEntity.merchantId.ToString();
+                onLineOrderMerchant.KeyWord = (UserConfig.selectMerchantEntity == null ? 0 : UserConfig.selectMerchantEntity.merchantId).ToString();
                 return _onlineQa;
 
             }

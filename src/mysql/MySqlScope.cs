@@ -192,25 +192,34 @@ namespace Front.mysql
                 public new MySqlScope EnterQuery(EnterQuery_Default def)
                 {
                         MySqlScope me = (MySqlScope)base.EnterQuery();
-                        switch (def)
+                        // When the SET fails, the scope just entered is disposed, so it does not stay open.
+                        try
                         {
-                                case EnterQuery_Default.ReadUncommitted:
-                                        // tx_isolation is the MySQL session variable; its values
-                                        // use hyphens, for example 'READ-COMMITTED'.
-                                        me.ExecuteNonQuery("SET SESSION tx_isolation = 'READ-UNCOMMITTED'");
-                                        break;
-                                case EnterQuery_Default.ReadCommitted:
-                                        me.ExecuteNonQuery("SET SESSION tx_isolation = 'READ-COMMITTED'");
-                                        break;
-                                case EnterQuery_Default.RepeatableRead:
-                                        me.ExecuteNonQuery("SET SESSION tx_isolation = 'REPEATABLE-READ'");
-                                        break;
-                                case EnterQuery_Default.Serializable:
-                                        me.ExecuteNonQuery("SET SESSION tx_isolation = 'SERIALIZABLE'");
-                                        break;
-                                // Default leaves whatever isolation level the session already has.
-                                case EnterQuery_Default.Default:
-                                        break;
+                                switch (def)
+                                {
+                                        case EnterQuery_Default.ReadUncommitted:
+                                                // tx_isolation is the MySQL session variable; its values
+                                                // use hyphens, for example 'READ-COMMITTED'.
+                                                me.ExecuteNonQuery("SET SESSION tx_isolation = 'READ-UNCOMMITTED'");
+                                                break;
+                                        case EnterQuery_Default.ReadCommitted:
+                                                me.ExecuteNonQuery("SET SESSION tx_isolation = 'READ-COMMITTED'");
+                                                break;
+                                        case EnterQuery_Default.RepeatableRead:
+                                                me.ExecuteNonQuery("SET SESSION tx_isolation = 'REPEATABLE-READ'");
+                                                break;
+                                        case EnterQuery_Default.Serializable:
+                                                me.ExecuteNonQuery("SET SESSION tx_isolation = 'SERIALIZABLE'");
+                                                break;
+                                        // Default leaves whatever isolation level the session already has.
+                                        case EnterQuery_Default.Default:
+                                                break;
+                                }
+                        }
+                        catch
+                        {
+                                me.Dispose();
+                                throw;
                         }
 
 
@@ -289,13 +298,12 @@ namespace Front.mysql
                         }
 
                         // Fallback path, also taken inside a transaction. The "show tables" fill
-                        // goes through this FillDataTable, which logs again through this method;
-                        // only the text ends up stored.
+                        // uses the adapter directly, so it is not logged through this method again.
                         if (!usescope)
                         {
                                 DataSet ds = new DataSet();
                                 ds.Tables.Add();
-                                this.FillDataTable(ds.Tables[0], "show tables");
+                                this.CreateAdapter("show tables").Fill(ds.Tables[0]);
                                 bool HaveTable = false;
                                 foreach (DataRow dr in ds.Tables[0].Rows)
                                 {

@@ -80,22 +80,31 @@ namespace Front.mysql
                 public new MySqlScope EnterQuery(EnterQuery_Default def)
                 {
                         MySqlScope me = (MySqlScope)base.EnterQuery();
-                        switch (def)
+                        // When the SET fails, the scope just entered is disposed, so it does not stay open.
+                        try
                         {
-                                case EnterQuery_Default.ReadUncommitted:
-                                        me.ExecuteNonQuery("SET SESSION tx_isolation = 'READ-UNCOMMITTED'");
-                                        break;
-                                case EnterQuery_Default.ReadCommitted:
-                                        me.ExecuteNonQuery("SET SESSION tx_isolation = 'READ-COMMITTED'");
-                                        break;
-                                case EnterQuery_Default.RepeatableRead:
-                                        me.ExecuteNonQuery("SET SESSION tx_isolation = 'REPEATABLE-READ'");
-                                        break;
-                                case EnterQuery_Default.Serializable:
-                                        me.ExecuteNonQuery("SET SESSION tx_isolation = 'SERIALIZABLE'");
-                                        break;
-                                case EnterQuery_Default.Default:
-                                        break;
+                                switch (def)
+                                {
+                                        case EnterQuery_Default.ReadUncommitted:
+                                                me.ExecuteNonQuery("SET SESSION tx_isolation = 'READ-UNCOMMITTED'");
+                                                break;
+                                        case EnterQuery_Default.ReadCommitted:
+                                                me.ExecuteNonQuery("SET SESSION tx_isolation = 'READ-COMMITTED'");
+                                                break;
+                                        case EnterQuery_Default.RepeatableRead:
+                                                me.ExecuteNonQuery("SET SESSION tx_isolation = 'REPEATABLE-READ'");
+                                                break;
+                                        case EnterQuery_Default.Serializable:
+                                                me.ExecuteNonQuery("SET SESSION tx_isolation = 'SERIALIZABLE'");
+                                                break;
+                                        case EnterQuery_Default.Default:
+                                                break;
+                                }
+                        }
+                        catch
+                        {
+                                me.Dispose();
+                                throw;
                         }
 
                         return me;
@@ -205,7 +214,7 @@ namespace Front.mysql
                                 // transaction.
                                 if (this.InTransaction)
                                 {
-                                        using (MySqlConnection connection = new MySqlConnection(this.GetConnection().ConnectionString))
+                                        using (MySqlConnection connection = new MySqlConnection(this.ConnectionString))
                                         {
                                                 connection.Open();
                                                 cmd.Connection = connection;
@@ -403,15 +412,19 @@ namespace Front.mysql
                                         MySqlParameterCollection pcoll = cmd.Parameters;
 
                                         // Scope parameters fill only names the procedure declares,
-                                        // walking from the innermost scope outwards; an outer
-                                        // scope overwrites any value already set by an inner one.
+                                        // walking from the innermost scope outwards; as for plain
+                                        // commands, the inner scope wins for each name.
+                                        Hashtable filled = new Hashtable();
                                         for (MySqlScope s = this.CurrentScope; s != null; s = s.ParentScope)
                                         {
                                                 if (s.HaveParameters)
                                                 {
                                                         foreach (MySqlParameter param in s.Parameters)
-                                                                if (pcoll.Contains(param.ParameterName))
+                                                                if (pcoll.Contains(param.ParameterName) && !filled.ContainsKey(param.ParameterName))
+                                                                {
                                                                         pcoll[param.ParameterName].Value = param.Value;
+                                                                        filled[param.ParameterName] = true;
+                                                                }
                                                 }
                                         }
 
@@ -436,11 +449,11 @@ namespace Front.mysql
                                                 }
                                                 else
                                                 {
-                                                        // Plain values map by position offset by one:
-                                                        // dbparams[0] goes to pcoll[1]. This assumes the
-                                                        // derived list carries one leading entry before the
-                                                        // first input.
-                                                        MySqlParameter p = pcoll[i + 1];
+                                                        // Plain values map by position, after the return
+                                                        // value that a function's derived list starts with:
+                                                        // dbparams[0] goes to pcoll[1] for a function and to
+                                                        // pcoll[0] for a procedure.
+                                                        MySqlParameter p = pcoll[i + (pcoll.Count > 0 && pcoll[0].Direction == ParameterDirection.ReturnValue ? 1 : 0)];
                                                         if (obj == null || Convert.IsDBNull(obj))
                                                         {
                                                                 if (p.Value != DBNull.Value)

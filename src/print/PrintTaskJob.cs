@@ -245,11 +245,11 @@ namespace Front.print
         private void drawImage(Printer printer, ArrayList mealList, int copies, Dictionary<string, object> printInfo, Dictionary<string, object> orderInfo, long score, string PrintIndexName)
         {
             //划线用的笔
-            Pen pen = new Pen(Color.Black, 1);
+            using Pen pen = new Pen(Color.Black, 1);
             //全局默认字体
-            Font myDefaultFont = new Font("Arial", 12);
+            using Font myDefaultFont = new Font("Arial", 12);
             //全局默认颜色
-            Brush myDefaultBrush = new SolidBrush(Color.Black);
+            using Brush myDefaultBrush = new SolidBrush(Color.Black);
             //打印宽度
             int mPrintImageWidth = 200;
             //定义分辨率
@@ -271,10 +271,10 @@ namespace Front.print
             // GDI+ draws on no bitmap side longer than 32767 pixels). The
             // height is only an upper bound. Everything in the ticket has to fit inside it, and
             // later only the part down to iPositionX + 80 is used.
-            Bitmap drawImage = new Bitmap(mPaperWidth * bangding, mPaperLength * bangding);
+            using Bitmap drawImage = new Bitmap(mPaperWidth * bangding, mPaperLength * bangding);
             drawImage.SetResolution(mResolution * bangding, mResolution * bangding);
             //获取画布
-            Graphics drawingPane = Graphics.FromImage(drawImage);
+            using Graphics drawingPane = Graphics.FromImage(drawImage);
             // All positions here are in device pixels of the bitmap. Although its name suggests
             // otherwise, iPositionX is the running vertical position, and each block adds its
             // height plus a gap of 2.
@@ -291,7 +291,7 @@ namespace Front.print
             /// </summary>
             object[] languageIds = this.getObjectList(printInfo, "languageIds");
             // Both arrays are sized by the configured ids. Ids without an entry in
-            // languageCodeByIdMap are skipped, so only the first i3 slots are filled.
+            // languageCodeByIdMap are skipped, and both arrays are then cut to the i3 filled slots.
             languageEntity[] languageCodes = new languageEntity[languageIds.Length];
             String[] languageCodeList = new String[languageIds.Length];
             Dictionary<string, object> languageCodeByIdMap = this.getDict(printInfo, "languageCodeByIdMap");
@@ -330,6 +330,8 @@ namespace Front.print
                     i3++;
                 }
             }
+            Array.Resize(ref languageCodes, i3);
+            Array.Resize(ref languageCodeList, i3);
             //费用字典
             Dictionary<string, string> expenseChange = new Dictionary<string, string>();
             expenseChange.Add("salesTax", "消费税");
@@ -360,10 +362,10 @@ namespace Front.print
             payTypeDic.Add("6", new statusEntity("applePay", "Apple Pay", "Apple Pay", 1, true));
             //订单类型
             Dictionary<string, statusEntity> orderTypeDic = new Dictionary<string, statusEntity>();
-            orderTypeDic.Add("1", new statusEntity("", "Dine in", "堂食", 1, true));
-            orderTypeDic.Add("2", new statusEntity("", "Delivery", "外卖", 2, true));
-            orderTypeDic.Add("3", new statusEntity("", "Pick up", "自提", 3, true));
-            orderTypeDic.Add("4", new statusEntity("", "Curbside", "车道自提", 4, true));
+            orderTypeDic.Add("1", new statusEntity("", "堂食", "Dine in", 1, true));
+            orderTypeDic.Add("2", new statusEntity("", "外卖", "Delivery", 2, true));
+            orderTypeDic.Add("3", new statusEntity("", "自提", "Pick up", 3, true));
+            orderTypeDic.Add("4", new statusEntity("", "车道自提", "Curbside", 4, true));
             //end 
             //订单渠道
             string PrintOrderChannelName = "";
@@ -530,7 +532,7 @@ namespace Front.print
                     // kept.
                     if (isThirdChannel)
                     {
-                        int orderTypeId = getInt32(orderInfo2, "orderType");
+                        int orderTypeId = getInt32(orderInfo, "orderType");
                         channelText = orderTypeDic.ContainsKey(orderTypeId.ToString()) ? (defaultLanguageCode == "zh-hans" ? orderTypeDic[orderTypeId.ToString()].Zh : orderTypeDic[orderTypeId.ToString()].En) : channelText;
                     }
                     iOrderSnMaxHeight = drawAndReturnHeight(drawingPane, channelText, font, myDefaultBrush, 0, iPositionX, drawImage.Width, "left");
@@ -1496,7 +1498,7 @@ namespace Front.print
                 //三方平台订单类型
                 if (isThirdChannel)
                 {
-                    int ordertypeId = getInt32(orderInfo2, "orderType");
+                    int ordertypeId = getInt32(orderInfo, "orderType");
                     PrintOrderChannelNameStr = orderTypeDic.ContainsKey(ordertypeId.ToString()) ? (defaultLanguageCode == "zh-hans" ? orderTypeDic[ordertypeId.ToString()].Zh : orderTypeDic[ordertypeId.ToString()].En) : PrintOrderChannelNameStr;
                 }
                 iPositionX += drawAndReturnHeight(drawingPane, PrintOrderChannelNameStr, myDefaultFont, myDefaultBrush, 0, iPositionX, drawImage.Width, "center");
@@ -1580,10 +1582,10 @@ namespace Front.print
 
                 // Only the used part of the tall canvas is copied: the drawn height plus 80 pixels
                 // of margin.
-                Bitmap drawImageCC = new Bitmap(drawImage.Width, iPositionX + 80);
+                using Bitmap drawImageCC = new Bitmap(drawImage.Width, iPositionX + 80);
                 drawImageCC.SetResolution(mResolution * bangding, mResolution * bangding);
                 //获取画布
-                Graphics drawingPaneCC = Graphics.FromImage(drawImageCC);
+                using Graphics drawingPaneCC = Graphics.FromImage(drawImageCC);
                 drawingPaneCC.PageUnit = GraphicsUnit.Display;
                 //画布白底
                 drawingPaneCC.Clear(Color.White);
@@ -1766,7 +1768,8 @@ namespace Front.print
                     // printed without the image.
                     WebRequest request = WebRequest.Create(url);
                     request.Timeout = 10000;
-                    System.Drawing.Image image = System.Drawing.Image.FromStream(request.GetResponse().GetResponseStream());
+                    using WebResponse response = request.GetResponse();
+                    using System.Drawing.Image image = System.Drawing.Image.FromStream(response.GetResponseStream());
                     if (image != null)
                     {
                         try
@@ -1779,7 +1782,7 @@ namespace Front.print
                 }
                 if (System.IO.File.Exists(tmpF))
                 {
-                    System.Drawing.Image tmpImage = System.Drawing.Image.FromFile(tmpF);
+                    using System.Drawing.Image tmpImage = System.Drawing.Image.FromFile(tmpF);
                     // The image is scaled to printImageWidth and keeps its aspect ratio, then
                     // centred horizontally. For example, with paper 576 wide and a logo 220 wide,
                     // x = (576 - 220) / 2 = 178. A 440x220 source drawn at width 220 comes out 110

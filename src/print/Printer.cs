@@ -270,7 +270,7 @@ namespace Front.print
             // Writes one byte per line; zero or a negative count writes nothing.
             for (int i = 0; i < line; i++)
             {
-                this.Write(new byte[] { 0x0C });
+                this.Write(new byte[] { 0x0A });
             }
         }
 

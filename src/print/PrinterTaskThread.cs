@@ -40,12 +40,12 @@ namespace Front.print {
                 ResetEvent.Reset();
                 int printSuccessCnt = 0;
                 int printErrCnt = 0;
+                // Each printer IP gets at most one cached connection per round. All of them
+                // are closed after the round, and nothing carries over to the next one.
+                Dictionary<string, Printer> tmpPrinterList = new Dictionary<string, Printer>();
                 try {
                     //准备打印
                     DataSet ds = UserConfig.globalSqlite.getNeedPrintTask();
-                    // Each printer IP gets at most one cached connection per round. All of them
-                    // are closed after the round, and nothing carries over to the next one.
-                    Dictionary<string, Printer> tmpPrinterList = new Dictionary<string, Printer>();
                     LogMsg lm = UserConfig.getBaseLogMsg();
                     lm.content = "开始打印任务线程，待处理行数:" + ds.Tables[0].Rows.Count;
                     UserConfig.globalSqlite.addLog("printerTask", 4, lm);
@@ -147,7 +147,7 @@ namespace Front.print {
                                 {
                                     // An orderInfo held as a JSON string is replaced by the parsed
                                     // object, or by null if the string is not a JSON object.
-                                    if (taskJson.ContainsKey("orderInfo") && taskJson["orderInfo"].GetType() == typeof(string))
+                                    if (taskJson.ContainsKey("orderInfo") && taskJson["orderInfo"] is string)
                                     {
                                         string orderInfo = taskJson["orderInfo"].ToString().Trim();
                                         Dictionary<String, Object> orderInfoParam = jsonSerial.DeserializeObject(orderInfo) as Dictionary<String, Object>;
@@ -162,7 +162,7 @@ namespace Front.print {
                                     if (taskJson.ContainsKey("printInfo"))
                                     {
                                         Dictionary<String, Object> printInfo = null;
-                                        if (taskJson["printInfo"].GetType() == typeof(string))
+                                        if (taskJson["printInfo"] is string)
                                         {
                                             string printInfoStr = taskJson["printInfo"].ToString().Trim();
                                             printInfo = jsonSerial.DeserializeObject(printInfoStr) as Dictionary<String, Object>;
@@ -184,19 +184,19 @@ namespace Front.print {
                                             // These nested fields may arrive as JSON strings. Each
                                             // one is parsed in place before taskJson is handed to
                                             // PrintTaskJob.
-                                            if (printInfo.ContainsKey("dingStyleIds") && printInfo["dingStyleIds"].GetType() == typeof(string))
+                                            if (printInfo.ContainsKey("dingStyleIds") && printInfo["dingStyleIds"] is string)
                                             {
                                                 printInfo["dingStyleIds"] = jsonSerial.DeserializeObject(printInfo["dingStyleIds"].ToString());
                                             }
-                                            if (printInfo.ContainsKey("extendJson") && printInfo["extendJson"].GetType() == typeof(string))
+                                            if (printInfo.ContainsKey("extendJson") && printInfo["extendJson"] is string)
                                             {
                                                 printInfo["extendJson"] = jsonSerial.DeserializeObject(printInfo["extendJson"].ToString());
                                             }
-                                            if (printInfo.ContainsKey("languageIds") && printInfo["languageIds"].GetType() == typeof(string))
+                                            if (printInfo.ContainsKey("languageIds") && printInfo["languageIds"] is string)
                                             {
                                                 printInfo["languageIds"] = jsonSerial.DeserializeObject(printInfo["languageIds"].ToString());
                                             }
-                                            if (printInfo.ContainsKey("ticketConfig") && printInfo["ticketConfig"].GetType() == typeof(string))
+                                            if (printInfo.ContainsKey("ticketConfig") && printInfo["ticketConfig"] is string)
                                             {
                                                 printInfo["ticketConfig"] = jsonSerial.DeserializeObject(printInfo["ticketConfig"].ToString());
                                             }
@@ -290,6 +290,15 @@ namespace Front.print {
                             UserConfig.globalSqlite.setPrintError(Convert.ToInt64(dr["id"]), errpd.Message, true);
                         }
                     }
+
+                    lm = UserConfig.getBaseLogMsg();
+                    lm.content = "打印线程正常执行完成:success:" + printSuccessCnt.ToString() + " error:" + printErrCnt.ToString();
+                    UserConfig.globalSqlite.addLog("printerTask", 4, lm);
+                } catch (Exception they) {
+                    LogMsg lmt = UserConfig.getBaseLogMsg();
+                    lmt.content = "处理打印队列任务出时错:" + they.ToString() + printSuccessCnt.ToString() + " error:" + printErrCnt.ToString();
+                    UserConfig.globalSqlite.addLog("printerTask", 4, lmt);
+                } finally {
                     // Close errors are ignored so that one bad socket does not stop the others
                     // from closing.
                     foreach (string tmpPrinterIp in tmpPrinterList.Keys) {
@@ -300,14 +309,6 @@ namespace Front.print {
                         catch { }
                     }
                     tmpPrinterList.Clear();
-
-                    lm = UserConfig.getBaseLogMsg();
-                    lm.content = "打印线程正常执行完成:success:" + printSuccessCnt.ToString() + " error:" + printErrCnt.ToString();
-                    UserConfig.globalSqlite.addLog("printerTask", 4, lm);
-                } catch (Exception they) {
-                    LogMsg lmt = UserConfig.getBaseLogMsg();
-                    lmt.content = "处理打印队列任务出时错:" + they.ToString() + printSuccessCnt.ToString() + " error:" + printErrCnt.ToString();
-                    UserConfig.globalSqlite.addLog("printerTask", 4, lmt);
                 }
                 this.ResetEvent.WaitOne();
             }

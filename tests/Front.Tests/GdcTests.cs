@@ -9,7 +9,9 @@ using System.Text;
 using System.Threading;
 using System.Web.Script.Serialization;
 using System.Windows.Forms;
+using MySql.Data.MySqlClient;
 using Front.db;
+using Front.mysql;
 using Front.order;
 using Front.utils;
 using Xunit;
@@ -24,6 +26,7 @@ namespace Front.Tests
     {
         private const long ZhLangId = 2;
         private const long EnLangId = 1;
+        private const string Connection = "Server=127.0.0.1;Port=3306;Database=gdc_test;Uid=gdc;Pwd=gdc;CharSet=utf8mb4";
 
         public GdcTests()
         {
@@ -163,6 +166,50 @@ namespace Front.Tests
             }
             Assert.Contains(paid, id => Convert.ToInt64(id) == paidId);
             Assert.DoesNotContain(paid, id => Convert.ToInt64(id) == voidId);
+        }
+
+        [Fact]
+        public void StatementsRunInATransactionAreLogged()
+        {
+            string marker = "SELECT '" + Guid.NewGuid().ToString("N") + "'";
+            using (MySqlScope scope = new MySqlScope(Connection) { ISLogSqlSource = true })
+            {
+                // Outside a transaction the log table is made when it is missing.
+                scope.ExecuteInt32("SELECT 1");
+                using (MySqlScope transaction = scope.BeginTransaction())
+                {
+                    Assert.Single(scope.FillDataTable(new DataTable(), marker).Rows);
+                    transaction.Commit();
+                }
+                Assert.Equal(1, scope.ExecuteInt32("SELECT COUNT(*) FROM Sql_Table WHERE SqlSoure LIKE @p0", marker + "{%"));
+            }
+        }
+
+        [Fact]
+        public void ProcedureCalledInATransactionTakesItsValuesAndTheInnerScopesOnes()
+        {
+            UserConfig.gdcDb.ExecuteNonQuery("CREATE OR REPLACE PROCEDURE front_minus(IN a INT, IN b INT) SELECT a - b");
+            using (MySqlScope scope = new MySqlScope(Connection))
+            using (MySqlScope outer = scope.BeginTransaction())
+            {
+                // Its parameters are first looked up here, inside the transaction.
+                scope.ScopeConnection.NextIsStoredProcedure = true;
+                using (MySqlCommand cmd = scope.CreateCommand("front_minus", 10, 3))
+                {
+                    Assert.Equal(7L, Convert.ToInt64(cmd.ExecuteScalar()));
+                }
+                outer.Parameters.AddWithValue("@a", 1);
+                outer.Parameters.AddWithValue("@b", 1);
+                using (MySqlScope inner = scope.EnterQuery())
+                {
+                    inner.Parameters.AddWithValue("@a", 5);
+                    scope.ScopeConnection.NextIsStoredProcedure = true;
+                    using (MySqlCommand cmd = scope.CreateCommand("front_minus"))
+                    {
+                        Assert.Equal(4L, Convert.ToInt64(cmd.ExecuteScalar()));
+                    }
+                }
+            }
         }
 
         /// <summary>

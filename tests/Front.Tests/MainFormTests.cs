@@ -95,14 +95,17 @@ namespace Front.Tests
         }
 
         [Fact]
-        public void AccountWithoutStoresOpensNoSocket()
+        public void AccountWithoutStoresOpensNoSocketAndListsNoOrders()
         {
             _form = new MainForm();
             UserConfig.merchantList = new List<MerchantEntity>();
 
             Call(_form, "loadMerchantInfo");
+            // MainForm_Load goes on to the order list.
+            Call(_form, "loadOnlineList");
 
             Assert.Null(Field<WebSocket4Net.WebSocket>(_form, "webSocket"));
+            Assert.Empty(grid().DataSource.Rows);
         }
 
         [Fact]
@@ -204,8 +207,8 @@ namespace Front.Tests
             int tasks = serverTasks(orderId).Length;
             WaitFor(() => printTasks(orderId).Length == tasks && printTasks(orderId).All(t => Convert.ToInt32(t["status"]) == 1));
             Assert.Contains((object[])state()["printLogs"], l => Convert.ToInt64(((Dictionary<string, object>)l)["orderId"]) == orderId);
-            // Store 12's schemes are drawn here and reach the printer as raster blocks.
-            WaitFor(() => PrintTests.Printed(_started).Any(PrintTests.IsRaster));
+            // Store 12's schemes are drawn here and reach the printer as raster blocks, then two line feeds and the cut.
+            WaitFor(() => PrintTests.Printed(_started).Any(b => PrintTests.IsRaster(b) && PrintTests.Contains(b, new byte[] { 0x0A, 0x0A, 0x1D, 0x56, 0x00 })));
         }
 
         [Fact]

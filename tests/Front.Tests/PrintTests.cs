@@ -76,7 +76,7 @@ namespace Front.Tests
             return Contains(data, new byte[] { 0x1D, 0x76, 0x30 });
         }
 
-        private static bool Contains(byte[] data, byte[] part)
+        internal static bool Contains(byte[] data, byte[] part)
         {
             return BitConverter.ToString(data).Contains(BitConverter.ToString(part));
         }
@@ -134,6 +134,40 @@ namespace Front.Tests
                 ini.IniWritevalue("PRINTER", "TOIMAGE", old);
                 try { File.Delete(image); } catch { }
             }
+        }
+
+        /// <summary>
+        /// A kitchen ticket of one noodle dish, in the given languages (1 en, 2 zh_hans), drawn by the
+        /// job with no printer, so saved as printer_image/ORDERID-1103-1.jpg; that file's bytes.
+        /// </summary>
+        private static byte[] Drawn(string order, string languageIds)
+        {
+            string meals = ",'orderMealInfoVOList':[{'mealId':1,'mealName':'Noodles','quantity':1,'totalAmount':800,"
+                + "'mealPrintingSchemeIds':[1103],'orderModifierInfoVOList':[]}]}";
+            string scheme = "{'id':1103,'name':'Kitchen','type':2,'languageIds':" + languageIds + ",'languageCodeByIdMap':{'1':'en','2':'zh_hans'},"
+                + "'extendJson':{'copies':{'value':1},'printMethod':1},'ticketConfig':{}}";
+            string json = ("{'orderId':1,'orderInfo':" + order.Substring(0, order.Length - 1) + meals + ",'printInfo':" + scheme + "}").Replace('\'', '"');
+            Dictionary<string, object> job = (Dictionary<string, object>)new System.Web.Script.Serialization.JavaScriptSerializer().DeserializeObject(json);
+            new PrintTaskJob(job).Print(11, null, 1);
+            string image = Path.Combine(Application.StartupPath, "printer_image", ((Dictionary<string, object>)job["orderInfo"])["orderId"] + "-1103-1.jpg");
+            byte[] data = File.ReadAllBytes(image);
+            File.Delete(image);
+            return data;
+        }
+
+        [Fact]
+        public void TicketIsDrawnInTheLanguagesItsSchemeCanName()
+        {
+            // Language 7 has no code in the scheme's map.
+            Assert.NotEmpty(Drawn("{'orderId':905,'orderChannelLanguages':{'1':'Online'}}", "[1,7]"));
+        }
+
+        [Fact]
+        public void ThirdPartyOrderEndsWithItsOrderTypeInTheDefaultLanguage()
+        {
+            // A third party's delivery ends as an own order does whose channel is called "Delivery".
+            byte[] own = Drawn("{'orderId':906,'orderType':2,'orderChannelLanguages':{'1':'Delivery'}}", "[1,2]");
+            Assert.Equal(own, Drawn("{'orderId':907,'orderType':2,'thirdChannelName':'UberEats'}", "[1,2]"));
         }
 
         [Fact]
