@@ -100,13 +100,13 @@ namespace Front.order
                                    
                                     LogMsg lm = UserConfig.getBaseLogMsg();
                                     lm.content = "订单ID:" + gdcOrder[invoiceRow["invno"].ToString()]["order_id"].ToString() + "已监听到被支付";
-                                    UserConfig.globalSqlite.addLog("checkPay", 4, lm);
+                                    UserConfig.globalSqlite.addLog("checkPay", (int)LogType.ERROR, lm);
                                 }
                                 catch (Exception ed)
                                 {
                                     LogMsg lm = UserConfig.getBaseLogMsg();                                    
                                     lm.content = "订单设置为已支付发生错误:" + ed.ToString();                                    
-                                    UserConfig.globalSqlite.addLog("checkPay", 4, lm);
+                                    UserConfig.globalSqlite.addLog("checkPay", (int)LogType.ERROR, lm);
                                 }
                             }
                         }
@@ -116,7 +116,7 @@ namespace Front.order
                 {
                     LogMsg lm = UserConfig.getBaseLogMsg();                                    
                         lm.content = "检测支付状态出错:" + ee.ToString();
-                    UserConfig.globalSqlite.addLog("checkPay", 4, lm);
+                    UserConfig.globalSqlite.addLog("checkPay", (int)LogType.ERROR, lm);
                 }
                 // Blocks until ResetEvent is signalled before the next pass.
                 base.ResetEvent.WaitOne();

@@ -70,7 +70,7 @@ namespace Front.print
                     TimeSpan ts = DateTime.Now - startConnect;
                     LogMsg lm = UserConfig.getBaseLogMsg();
                     lm.content = "连接打印机用时:" + ts.TotalSeconds.ToString() + "秒";
-                    UserConfig.globalSqlite.addLog("printer", 4, lm);
+                    UserConfig.globalSqlite.addLog("printer", (int)LogType.ERROR, lm);
                     return true;
                 }
                 else
@@ -93,7 +93,7 @@ namespace Front.print
             {
                 LogMsg lm = UserConfig.getBaseLogMsg();
                 lm.content = "打印机连接失败:" + printerIp + ":" + Convert.ToString(printerPort) + " ====>" + e.ToString();
-                UserConfig.globalSqlite.addLog("printer", 4, lm);
+                UserConfig.globalSqlite.addLog("printer", (int)LogType.ERROR, lm);
             }
 
             return false;
@@ -116,7 +116,7 @@ namespace Front.print
             {
                 LogMsg lm = UserConfig.getBaseLogMsg();
                 lm.content = "连接打印机发生异常:" + e.ToString();
-                UserConfig.globalSqlite.addLog("printer", 4, lm);
+                UserConfig.globalSqlite.addLog("printer", (int)LogType.ERROR, lm);
             }
             finally
             {
@@ -192,7 +192,7 @@ namespace Front.print
             this.Write(writerMemoryStream.ToArray());
             LogMsg lm = UserConfig.getBaseLogMsg();
             lm.content = "发送数据长度:" + Convert.ToString(writerMemoryStream.Length);
-            UserConfig.globalSqlite.addLog("printer", 4, lm);
+            UserConfig.globalSqlite.addLog("printer", (int)LogType.ERROR, lm);
         }
 
         /// <summary>

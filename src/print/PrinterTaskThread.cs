@@ -48,7 +48,7 @@ namespace Front.print {
                     DataSet ds = UserConfig.globalSqlite.getNeedPrintTask();
                     LogMsg lm = UserConfig.getBaseLogMsg();
                     lm.content = "开始打印任务线程，待处理行数:" + ds.Tables[0].Rows.Count;
-                    UserConfig.globalSqlite.addLog("printerTask", 4, lm);
+                    UserConfig.globalSqlite.addLog("printerTask", (int)LogType.ERROR, lm);
                     //新增连接失败次数为1的打印机IP暂存队列防止连续尝试连接不同打印机处理打印任务无法become of connect timeout
                     Dictionary<String, int> tmpPrinterIpConnIntName = new Dictionary<string, int>();
                     // A failure in one task is caught per row, so the remaining rows are still
@@ -57,7 +57,7 @@ namespace Front.print {
                         try {
                             lm = UserConfig.getBaseLogMsg();
                             lm.content = "开始处理打印任务:" + dr["id"].ToString();
-                            UserConfig.globalSqlite.addLog("printerTask", 4, lm);
+                            UserConfig.globalSqlite.addLog("printerTask", (int)LogType.ERROR, lm);
                             // Invalid JSON throws and marks the row failed. JSON that is not an
                             // object gives null, and the row is marked printed without printing.
                             Dictionary<String, Object> taskJson = jsonSerial.DeserializeObject(dr["print_task_json"].ToString()) as Dictionary<String, Object>;
@@ -85,7 +85,7 @@ namespace Front.print {
                                                {
                                                    lm = UserConfig.getBaseLogMsg();
                                                    lm.content = "打印机IP之前的过程中连接失败，直接跳过:" + printerIpCommand;
-                                                   UserConfig.globalSqlite.addLog("printerTask", 4, lm);
+                                                   UserConfig.globalSqlite.addLog("printerTask", (int)LogType.ERROR, lm);
                                                    printErrCnt++;
                                                    continue;
                                                }
@@ -136,7 +136,7 @@ namespace Front.print {
                                                 isSended = true;
                                                 lm = UserConfig.getBaseLogMsg();
                                                 lm.content = "通过服务端指令打印成功:" + printerIpCommand;
-                                                UserConfig.globalSqlite.addLog("printerTask", 4, lm);
+                                                UserConfig.globalSqlite.addLog("printerTask", (int)LogType.ERROR, lm);
                                                 printSuccessCnt++;
                                             }
                                         }
@@ -155,7 +155,7 @@ namespace Front.print {
                                         {
                                             lm = UserConfig.getBaseLogMsg();
                                             lm.content = "将orderInfo转换为Json" + dr["id"].ToString();
-                                            UserConfig.globalSqlite.addLog("printerTask", 4, lm);
+                                            UserConfig.globalSqlite.addLog("printerTask", (int)LogType.ERROR, lm);
                                         }
                                         taskJson["orderInfo"] = orderInfoParam;
                                     }
@@ -170,7 +170,7 @@ namespace Front.print {
                                             {
                                                 lm = UserConfig.getBaseLogMsg();
                                                 lm.content = "将printInfo转换为Json" + dr["id"].ToString();
-                                                UserConfig.globalSqlite.addLog("printerTask", 4, lm);
+                                                UserConfig.globalSqlite.addLog("printerTask", (int)LogType.ERROR, lm);
                                             }
                                             taskJson["printInfo"] = printInfo;
                                         }
@@ -214,7 +214,7 @@ namespace Front.print {
                                             {
                                                 lm = UserConfig.getBaseLogMsg();
                                                 lm.content = "根据配置逻辑，该定单不需要打印:" + dr["id"].ToString() + ":" + dr["score"].ToString();
-                                                UserConfig.globalSqlite.addLog("printerTask", 4, lm);
+                                                UserConfig.globalSqlite.addLog("printerTask", (int)LogType.ERROR, lm);
                                                 UserConfig.globalSqlite.setPrintSuccess(Convert.ToInt64(dr["id"]));
                                                 OnPrintAckHandler(new PrintAccessEvent(Convert.ToInt64(dr["score"])));
                                                 continue;
@@ -267,7 +267,7 @@ namespace Front.print {
 
                                 lm = UserConfig.getBaseLogMsg();
                                 lm.content = "订单打印任务已完成打印:" + dr["id"].ToString() + ":" + dr["score"].ToString();
-                                UserConfig.globalSqlite.addLog("printerTask", 4, lm);
+                                UserConfig.globalSqlite.addLog("printerTask", (int)LogType.ERROR, lm);
                                 
                             }
                             else {
@@ -278,14 +278,14 @@ namespace Front.print {
                                 // here.
                                 lm = UserConfig.getBaseLogMsg();
                                 lm.content = "打印任务无打印数据，直接标记为完成:" + dr["id"].ToString() + ":" + dr["score"].ToString();
-                                UserConfig.globalSqlite.addLog("printerTask", 4, lm);
+                                UserConfig.globalSqlite.addLog("printerTask", (int)LogType.ERROR, lm);
                             }
                         }
                         catch (Exception errpd) {
                             printErrCnt++;
                             lm = UserConfig.getBaseLogMsg();
                             lm.content = "打印任务过程中出现错误:" + errpd.ToString();
-                            UserConfig.globalSqlite.addLog("printerTask", 4, lm);
+                            UserConfig.globalSqlite.addLog("printerTask", (int)LogType.ERROR, lm);
 
                             UserConfig.globalSqlite.setPrintError(Convert.ToInt64(dr["id"]), errpd.Message, true);
                         }
@@ -293,11 +293,11 @@ namespace Front.print {
 
                     lm = UserConfig.getBaseLogMsg();
                     lm.content = "打印线程正常执行完成:success:" + printSuccessCnt.ToString() + " error:" + printErrCnt.ToString();
-                    UserConfig.globalSqlite.addLog("printerTask", 4, lm);
+                    UserConfig.globalSqlite.addLog("printerTask", (int)LogType.ERROR, lm);
                 } catch (Exception they) {
                     LogMsg lmt = UserConfig.getBaseLogMsg();
                     lmt.content = "处理打印队列任务出时错:" + they.ToString() + printSuccessCnt.ToString() + " error:" + printErrCnt.ToString();
-                    UserConfig.globalSqlite.addLog("printerTask", 4, lmt);
+                    UserConfig.globalSqlite.addLog("printerTask", (int)LogType.ERROR, lmt);
                 } finally {
                     // Close errors are ignored so that one bad socket does not stop the others
                     // from closing.

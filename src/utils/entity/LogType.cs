@@ -1,8 +1,7 @@
 namespace Front.utils.entity
 {
     /// <summary>
-    /// Log levels passed to addLog as an int. ERROR is 4, the same code the threads pass as a
-    /// literal.
+    /// Log levels passed to addLog as an int.
     /// </summary>
     public enum LogType
     {
