@@ -270,18 +270,17 @@ namespace Front.print
             // bangding is 200 / 100 = 2, so the canvas is 576 x 30720 pixels at 203.2 dpi (Mono's
             // GDI+ draws on no bitmap side longer than 32767 pixels). The
             // height is only an upper bound. Everything in the ticket has to fit inside it, and
-            // later only the part down to iPositionX + 80 is used.
+            // later only the part down to iPositionY + 80 is used.
             using Bitmap drawImage = new Bitmap(mPaperWidth * bangding, mPaperLength * bangding);
             drawImage.SetResolution(mResolution * bangding, mResolution * bangding);
             //获取画布
             using Graphics drawingPane = Graphics.FromImage(drawImage);
-            // All positions here are in device pixels of the bitmap. Although its name suggests
-            // otherwise, iPositionX is the running vertical position, and each block adds its
-            // height plus a gap of 2.
+            // All positions here are in device pixels of the bitmap. iPositionY is the running
+            // vertical position, and each block adds its height plus a gap of 2.
             drawingPane.PageUnit = GraphicsUnit.Display;
             //画布白底
             drawingPane.Clear(Color.White);
-            int iPositionX = 0;
+            int iPositionY = 0;
             /// <summary>
             /// 订单默认语言设置  用于判断中英文切换的字体大小
             /// </summary>
@@ -421,13 +420,13 @@ namespace Front.print
             {
                 if (defaultLanguageCode == "zh-hans")
                 {
-                    iPositionX += drawAndReturnHeight(drawingPane, "更新", myDefaultFont, myDefaultBrush, 0, iPositionX, 0);
+                    iPositionY += drawAndReturnHeight(drawingPane, "更新", myDefaultFont, myDefaultBrush, 0, iPositionY, 0);
                 }
                 else
                 {
-                    iPositionX += drawAndReturnHeight(drawingPane, "Update", myDefaultFont, myDefaultBrush, 0, iPositionX, 0);
+                    iPositionY += drawAndReturnHeight(drawingPane, "Update", myDefaultFont, myDefaultBrush, 0, iPositionY, 0);
                 }
-                iPositionX += 5;
+                iPositionY += 5;
             }
             #endregion
             #region ==================商家信息开始==================
@@ -436,7 +435,7 @@ namespace Front.print
             {
                 if (this.getBool(merchantInfo, "logo"))
                 {
-                    iPositionX += this.drawImage(drawingPane, UserConfig.selectMerchantEntity.logo, iPositionX, drawImage.Width, 220);
+                    iPositionY += this.drawImage(drawingPane, UserConfig.selectMerchantEntity.logo, iPositionY, drawImage.Width, 220);
                 }
                 //商家名字
                 if (this.getBool(merchantInfo, "name"))
@@ -444,25 +443,25 @@ namespace Front.print
                     // Configured sizes are stored at twice the point size, so a value of 20 gives
                     // a 10 pt font. This halving applies to every size_x_y key.
                     Font tmpFont = new Font(myDefaultFont.FontFamily.Name, getSingle(merchantInfo, "size_2_0", 20) / 2);
-                    iPositionX += drawAndReturnHeight(drawingPane, UserConfig.selectMerchantEntity.merchantName, tmpFont, myDefaultBrush, 0, iPositionX, drawImage.Width, "center");
-                    iPositionX += 2;
+                    iPositionY += drawAndReturnHeight(drawingPane, UserConfig.selectMerchantEntity.merchantName, tmpFont, myDefaultBrush, 0, iPositionY, drawImage.Width, "center");
+                    iPositionY += 2;
                 }
                 //商家地址
                 if (this.getBool(merchantInfo, "address"))
                 {
                     Font tmpFont = new Font(myDefaultFont.FontFamily.Name, getSingle(merchantInfo, "size_1_0", 20) / 2);
-                    iPositionX += drawAndReturnHeight(drawingPane, UserConfig.selectMerchantEntity.address, tmpFont, myDefaultBrush, 0, iPositionX, drawImage.Width, "center");
-                    iPositionX += 2;
+                    iPositionY += drawAndReturnHeight(drawingPane, UserConfig.selectMerchantEntity.address, tmpFont, myDefaultBrush, 0, iPositionY, drawImage.Width, "center");
+                    iPositionY += 2;
                 }
                 //商家联系电话
                 if (this.getBool(merchantInfo, "mobile"))
                 {
                     Font tmpFont = new Font(myDefaultFont.FontFamily.Name, getSingle(merchantInfo, "size_1_0", 20) / 2);
-                    iPositionX += drawAndReturnHeight(drawingPane, UserConfig.selectMerchantEntity.concatMobile, tmpFont, myDefaultBrush, 0, iPositionX, drawImage.Width, "center");
-                    iPositionX += 2;
+                    iPositionY += drawAndReturnHeight(drawingPane, UserConfig.selectMerchantEntity.concatMobile, tmpFont, myDefaultBrush, 0, iPositionY, drawImage.Width, "center");
+                    iPositionY += 2;
                     //线
-                    iPositionX += drawLine(drawingPane, iPositionX, drawImage.Width, pen);
-                    iPositionX += 2;
+                    iPositionY += drawLine(drawingPane, iPositionY, drawImage.Width, pen);
+                    iPositionY += 2;
                 }
             }
             #endregion
@@ -476,13 +475,13 @@ namespace Front.print
                 if (this.getBool(orderInfo2, "orderSort"))
                 {
                     Font tmpFont = new Font(myDefaultFont.FontFamily.Name, getSingle(orderInfo2, "size_2_0", 20) / 2);
-                    iOrderSnMaxHeight = drawAndReturnHeight(drawingPane, "#" + this.getString(orderInfo, "orderSort"), tmpFont, myDefaultBrush, 0, iPositionX, drawImage.Width, "left");
+                    iOrderSnMaxHeight = drawAndReturnHeight(drawingPane, "#" + this.getString(orderInfo, "orderSort"), tmpFont, myDefaultBrush, 0, iPositionY, drawImage.Width, "left");
                     iOrderSnMaxHeight += 2;
                 }
                 if (this.getBool(orderInfo2, "ticketNum"))
                 {
                     Font font = new Font(myDefaultFont.FontFamily.Name, getSingle(orderInfo2, "size_2_0", 20) / 2);
-                    int iTicketMaxHeight = drawAndReturnHeight(drawingPane, this.getString(orderInfo, "ticketNum"), font, myDefaultBrush, 160, iPositionX, drawImage.Width - 160, "left");
+                    int iTicketMaxHeight = drawAndReturnHeight(drawingPane, this.getString(orderInfo, "ticketNum"), font, myDefaultBrush, 160, iPositionY, drawImage.Width - 160, "left");
                     iTicketMaxHeight += 2;
                     if (iTicketMaxHeight > iOrderSnMaxHeight)
                     {
@@ -503,7 +502,7 @@ namespace Front.print
                         }
                         // Channel names are stacked in the right third of the width. For example,
                         // with a width of 576 they start at x 384 in a column 192 wide.
-                        expenseMaxHeight += drawAndReturnHeight(drawingPane, tmpPrintOrderChannelName, tmpFont, myDefaultBrush, drawImage.Width - (drawImage.Width / 3), iPositionX + expenseMaxHeight, drawImage.Width / 3, "left");
+                        expenseMaxHeight += drawAndReturnHeight(drawingPane, tmpPrintOrderChannelName, tmpFont, myDefaultBrush, drawImage.Width - (drawImage.Width / 3), iPositionY + expenseMaxHeight, drawImage.Width / 3, "left");
                         expenseMaxHeight += 2;
                     }
                     if (expenseMaxHeight > iOrderSnMaxHeight)
@@ -511,7 +510,7 @@ namespace Front.print
                         iOrderSnMaxHeight = expenseMaxHeight;
                     }
                 }
-                iPositionX += iOrderSnMaxHeight;
+                iPositionY += iOrderSnMaxHeight;
                 //end
                 //new line
                 iOrderSnMaxHeight = 0;
@@ -535,7 +534,7 @@ namespace Front.print
                         int orderTypeId = getInt32(orderInfo, "orderType");
                         channelText = orderTypeDic.ContainsKey(orderTypeId.ToString()) ? (defaultLanguageCode == "zh-hans" ? orderTypeDic[orderTypeId.ToString()].Zh : orderTypeDic[orderTypeId.ToString()].En) : channelText;
                     }
-                    iOrderSnMaxHeight = drawAndReturnHeight(drawingPane, channelText, font, myDefaultBrush, 0, iPositionX, drawImage.Width, "left");
+                    iOrderSnMaxHeight = drawAndReturnHeight(drawingPane, channelText, font, myDefaultBrush, 0, iPositionY, drawImage.Width, "left");
                     iOrderSnMaxHeight += 2;
                 }
                 if (this.getBool(orderInfo2, "createTime"))
@@ -545,12 +544,12 @@ namespace Front.print
                     // The AM/PM replacements make Chinese-culture morning and afternoon markers
                     // print in English. The time starts at x 160 when the channel text takes the
                     // left side.
-                    iOrderSnMaxHeight = drawAndReturnHeight(drawingPane, Time.GetTime(Convert.ToString(getInt64(orderInfo, "createTime") / 1000)).ToString("MM/dd/yy hh:mm tt").Replace("上午", "AM").Replace("下午", "PM"), font, myDefaultBrush, this.getBool(orderInfo2, "channel") ? 160 : 0, iPositionX, drawImage.Width, "left");
+                    iOrderSnMaxHeight = drawAndReturnHeight(drawingPane, Time.GetTime(Convert.ToString(getInt64(orderInfo, "createTime") / 1000)).ToString("MM/dd/yy hh:mm tt").Replace("上午", "AM").Replace("下午", "PM"), font, myDefaultBrush, this.getBool(orderInfo2, "channel") ? 160 : 0, iPositionY, drawImage.Width, "left");
                     iOrderSnMaxHeight += 2;
                 }
-                iPositionX += iOrderSnMaxHeight;
-                iPositionX += this.drawLine(drawingPane, iPositionX, drawImage.Width, pen);
-                iPositionX += 2;
+                iPositionY += iOrderSnMaxHeight;
+                iPositionY += this.drawLine(drawingPane, iPositionY, drawImage.Width, pen);
+                iPositionY += 2;
             }
             #endregion
             #region ==================取餐信息开始==================
@@ -564,18 +563,18 @@ namespace Front.print
                 if (this.getBool(userInfo, "mealPickupTime") && this.getString(orderInfo, "isAppointed") == "1")
                 {
                     Font font = new Font(myDefaultFont.FontFamily.Name, getSingle(userInfo, "size_1_0", 20) / 2);
-                    iPositionX += drawAndReturnHeight(drawingPane, defaultLanguageCode == "zh-hans" ? "顾客取餐时间" : "Customer PickUp TIme", font, myDefaultBrush, 0, iPositionX, drawImage.Width, "center");
-                    iPositionX += 2;
+                    iPositionY += drawAndReturnHeight(drawingPane, defaultLanguageCode == "zh-hans" ? "顾客取餐时间" : "Customer PickUp TIme", font, myDefaultBrush, 0, iPositionY, drawImage.Width, "center");
+                    iPositionY += 2;
                     font = new Font(myDefaultFont.FontFamily.Name, getSingle(userInfo, "size_2_0", 20) / 2);
-                    iPositionX += drawAndReturnHeight(drawingPane, Time.GetTime(Convert.ToString(getInt64(orderInfo, "estimatesTime") / 1000)).ToString("MM/dd/yy hh:mm tt").Replace("上午", "AM").Replace("下午", "PM"), font, myDefaultBrush, 0, iPositionX, drawImage.Width, "center");
-                    iPositionX += 2;
+                    iPositionY += drawAndReturnHeight(drawingPane, Time.GetTime(Convert.ToString(getInt64(orderInfo, "estimatesTime") / 1000)).ToString("MM/dd/yy hh:mm tt").Replace("上午", "AM").Replace("下午", "PM"), font, myDefaultBrush, 0, iPositionY, drawImage.Width, "center");
+                    iPositionY += 2;
                 }
                 //消费者
                 if (this.getBool(userInfo, "userName"))
                 {
                     Font font = new Font(myDefaultFont.FontFamily.Name, getSingle(userInfo, "size_1_0", 20) / 2);
-                    iPositionX += drawAndReturnHeight(drawingPane, this.getString(orderInfo, "username"), font, myDefaultBrush, 0, iPositionX, drawImage.Width, "center");
-                    iPositionX += 2;
+                    iPositionY += drawAndReturnHeight(drawingPane, this.getString(orderInfo, "username"), font, myDefaultBrush, 0, iPositionY, drawImage.Width, "center");
+                    iPositionY += 2;
                 }
 
                 //消费者联系电话
@@ -586,18 +585,18 @@ namespace Front.print
                     // Every run of 10 digits is formatted as 3-3-4, so "5551234567" becomes
                     // "555-123-4567". Text without such a run is printed as it is.
                     Regex r = new Regex(@"(\d{3})(\d{3})(\d{4})");
-                    iPositionX += drawAndReturnHeight(drawingPane, r.Replace(conTel, @"$1-$2-$3"), font, myDefaultBrush, 0, iPositionX, drawImage.Width, "center");
-                    iPositionX += 2;
+                    iPositionY += drawAndReturnHeight(drawingPane, r.Replace(conTel, @"$1-$2-$3"), font, myDefaultBrush, 0, iPositionY, drawImage.Width, "center");
+                    iPositionY += 2;
                 }
                 //消费者地址
                 if (this.getBool(userInfo, "address") && this.getString(orderInfo, "address").Length > 0)
                 {
                     Font font = new Font(myDefaultFont.FontFamily.Name, getSingle(userInfo, "size_1_0", 20) / 2);
-                    iPositionX += drawAndReturnHeight(drawingPane, this.getString(orderInfo, "address"), font, myDefaultBrush, 0, iPositionX, drawImage.Width, "center");
-                    iPositionX += 2;
+                    iPositionY += drawAndReturnHeight(drawingPane, this.getString(orderInfo, "address"), font, myDefaultBrush, 0, iPositionY, drawImage.Width, "center");
+                    iPositionY += 2;
                 }
-                iPositionX += drawLine(drawingPane, iPositionX, drawImage.Width, pen);
-                iPositionX += 2;
+                iPositionY += drawLine(drawingPane, iPositionY, drawImage.Width, pen);
+                iPositionY += 2;
             }
             #endregion
             #region==================菜品信息开始==================
@@ -627,7 +626,7 @@ namespace Front.print
                         if (this.getBool(mealInfo, "quantity") && this.getInt32(meal, "quantity") > 0)
                         {
                             Font font = new Font(myDefaultFont.FontFamily.Name, getSingle(mealInfo, "size_2_0", 20) / 2);
-                            int tmpHeight = drawAndReturnHeight(drawingPane, this.getString(meal, "quantity"), font, myDefaultBrush, 0, iPositionX, drawImage.Width, "left");
+                            int tmpHeight = drawAndReturnHeight(drawingPane, this.getString(meal, "quantity"), font, myDefaultBrush, 0, iPositionY, drawImage.Width, "left");
                             tmpHeight += 2;
                             if (tmpHeight > iMaxHeight)
                             {
@@ -640,7 +639,7 @@ namespace Front.print
                         {
                             Font font = new Font(myDefaultFont.FontFamily.Name, getSingle(mealInfo, "size_2_0", 20) / 2);
                             // Amounts are in cents. For example, 1250 prints as "$12.50".
-                            SizeF mealMoney = drawAndReturnSize(drawingPane, "$" + Convert.ToDecimal(mTotalAmount / 100).ToString("0.00"), font, myDefaultBrush, 0, iPositionX, drawImage.Width, "right");
+                            SizeF mealMoney = drawAndReturnSize(drawingPane, "$" + Convert.ToDecimal(mTotalAmount / 100).ToString("0.00"), font, myDefaultBrush, 0, iPositionY, drawImage.Width, "right");
                             int tmpHeight = (int)mealMoney.Height + 2;
                             // The width of the price is kept so the dish name column stops before
                             // the price on the right.
@@ -717,7 +716,7 @@ namespace Front.print
                                     // The names stack vertically in a column that starts after the
                                     // 70-pixel quantity column when a quantity is printed and ends
                                     // before the price.
-                                    tmpMaxHeight += drawAndReturnHeight(drawingPane, languageName, tmpFont, myDefaultBrush, hasMealQTY ? 70 : 0, iPositionX + tmpMaxHeight, drawImage.Width - (hasMealQTY ? 70 : 0) - (this.getBool(mealInfo, "mealPrice") ? hasMealMoneyMaxHeight : 0), "left");
+                                    tmpMaxHeight += drawAndReturnHeight(drawingPane, languageName, tmpFont, myDefaultBrush, hasMealQTY ? 70 : 0, iPositionY + tmpMaxHeight, drawImage.Width - (hasMealQTY ? 70 : 0) - (this.getBool(mealInfo, "mealPrice") ? hasMealMoneyMaxHeight : 0), "left");
                                     tmpMaxHeight += 2;
                                 }
                             }
@@ -735,7 +734,7 @@ namespace Front.print
                                 // When no name was gathered, one base name is printed. On kitchen
                                 // tickets the kitchen name comes first and the dish name is the
                                 // fallback.
-                                tmpMaxHeight += drawAndReturnHeight(drawingPane, tmpMealName, font, myDefaultBrush, hasMealQTY ? 70 : 0, iPositionX + tmpMaxHeight, drawImage.Width - (hasMealQTY ? 70 : 0) - (this.getBool(mealInfo, "mealPrice") ? hasMealMoneyMaxHeight + 5 : 0), "left");
+                                tmpMaxHeight += drawAndReturnHeight(drawingPane, tmpMealName, font, myDefaultBrush, hasMealQTY ? 70 : 0, iPositionY + tmpMaxHeight, drawImage.Width - (hasMealQTY ? 70 : 0) - (this.getBool(mealInfo, "mealPrice") ? hasMealMoneyMaxHeight + 5 : 0), "left");
                                 tmpMaxHeight += 2;
                             }
                             tmpMaxHeight += 2;
@@ -787,7 +786,7 @@ namespace Front.print
                                         // Specification names go side by side on one line, 3
                                         // pixels apart, starting after the quantity column. The
                                         // line height is the tallest of them.
-                                        SizeF tmpSize = drawAndReturnSize(drawingPane, specification, tmpFont, myDefaultBrush, tmpWidth, iPositionX + iMaxHeight, drawImage.Width - tmpWidth, tmpHeight, "left");
+                                        SizeF tmpSize = drawAndReturnSize(drawingPane, specification, tmpFont, myDefaultBrush, tmpWidth, iPositionY + iMaxHeight, drawImage.Width - tmpWidth, tmpHeight, "left");
                                         if (tmpHeight < (int)tmpSize.Height)
                                         {
                                             tmpHeight = (int)tmpSize.Height;
@@ -823,7 +822,7 @@ namespace Front.print
                                                 noteSize = getSingle(mealInfo, "note_size", 20);
                                             }
                                             font = new Font(myDefaultFont.FontFamily.Name, noteSize / 2);
-                                            iMaxHeight += drawAndReturnHeight(drawingPane, "Note:" + this.getString(meal, "note"), font, myDefaultBrush, 0, iPositionX + iMaxHeight, drawImage.Width, "left");
+                                            iMaxHeight += drawAndReturnHeight(drawingPane, "Note:" + this.getString(meal, "note"), font, myDefaultBrush, 0, iPositionY + iMaxHeight, drawImage.Width, "left");
                                             iMaxHeight += 2;
                                         }
                                         break;
@@ -855,7 +854,7 @@ namespace Front.print
                                                         continue;
                                                     }
                                                 }
-                                                int iPositionY1 = hasMealQTY ? 70 : 0;
+                                                int iPositionX = hasMealQTY ? 70 : 0;
                                                 int nMealMaxHeight = 0;
                                                 int nMealMaxWidth = 0;
                                                 string text1 = "";
@@ -866,7 +865,7 @@ namespace Front.print
                                                 if (this.getBool(mealInfo, "mealPrice") && this.getString(meal, "materialPriceHideEnable") == "0")
                                                 {
                                                     text1 = text1 + " $" + Convert.ToDecimal(this.getDecimal(mtmp, "totalAmount") / 100).ToString("0.00");
-                                                    SizeF tmpFontSize = drawAndReturnSize(drawingPane, text1, font, myDefaultBrush, iPositionY1, iPositionX + iMaxHeight, drawImage.Width - iPositionY1, nMealMaxHeight, "right");
+                                                    SizeF tmpFontSize = drawAndReturnSize(drawingPane, text1, font, myDefaultBrush, iPositionX, iPositionY + iMaxHeight, drawImage.Width - iPositionX, nMealMaxHeight, "right");
                                                     if (nMealMaxHeight < (int)tmpFontSize.Height)
                                                     {
                                                         nMealMaxHeight = (int)tmpFontSize.Height;
@@ -935,13 +934,13 @@ namespace Front.print
 
                                                 // A "*" after the quantity marks that translated
                                                 // names follow.
-                                                SizeF tmpFontSize11 = drawAndReturnSize(drawingPane, text1 + (mealModifierOptioneNameList.Count > 0 ? "*" : ""), font, myDefaultBrush, iPositionY1, iPositionX + iMaxHeight, drawImage.Width - iPositionY1, "left");
+                                                SizeF tmpFontSize11 = drawAndReturnSize(drawingPane, text1 + (mealModifierOptioneNameList.Count > 0 ? "*" : ""), font, myDefaultBrush, iPositionX, iPositionY + iMaxHeight, drawImage.Width - iPositionX, "left");
                                                 if (nMealMaxHeight < (int)tmpFontSize11.Height)
                                                 {
                                                     nMealMaxHeight = (int)tmpFontSize11.Height;
                                                 }
-                                                iPositionY1 += (int)tmpFontSize11.Width + 2;
-                                                int pText = iPositionY1;
+                                                iPositionX += (int)tmpFontSize11.Width + 2;
+                                                int pText = iPositionX;
                                                 if (mealModifierOptioneNameList.Count > 0)
                                                 {
                                                     foreach (string name in mealModifierOptioneNameLanguageMap.Keys)
@@ -956,23 +955,23 @@ namespace Front.print
                                                         // when it fits next to the previous one. If it does
                                                         // not fit, the line advances and the name restarts
                                                         // at the indent just after the quantity text.
-                                                        if (pText != iPositionY1)
+                                                        if (pText != iPositionX)
                                                         {
                                                             int tmpWidthSS = (int)drawingPane.MeasureString(name, tmpFont).Width;
-                                                            if (tmpWidthSS > drawImage.Width - iPositionY1 - nMealMaxWidth)
+                                                            if (tmpWidthSS > drawImage.Width - iPositionX - nMealMaxWidth)
                                                             {
                                                                 iMaxHeight += nMealMaxHeight;
                                                                 iMaxHeight += 2;
                                                                 nMealMaxHeight = 0;
-                                                                iPositionY1 = pText;
+                                                                iPositionX = pText;
                                                             }
                                                         }
-                                                        SizeF tmpFontSize2 = drawAndReturnSize(drawingPane, name, tmpFont, myDefaultBrush, iPositionY1, iPositionX + iMaxHeight, drawImage.Width - iPositionY1 - nMealMaxWidth, nMealMaxHeight, "left");
+                                                        SizeF tmpFontSize2 = drawAndReturnSize(drawingPane, name, tmpFont, myDefaultBrush, iPositionX, iPositionY + iMaxHeight, drawImage.Width - iPositionX - nMealMaxWidth, nMealMaxHeight, "left");
                                                         if (nMealMaxHeight < (int)tmpFontSize2.Height)
                                                         {
                                                             nMealMaxHeight = (int)tmpFontSize2.Height;
                                                         }
-                                                        iPositionY1 += (int)tmpFontSize2.Width + 2;
+                                                        iPositionX += (int)tmpFontSize2.Width + 2;
                                                     }
                                                     text1 = "";
                                                 }
@@ -986,12 +985,12 @@ namespace Front.print
                                                     {
                                                         text1 += this.getString(mtmp, "modifierName");
                                                     }
-                                                    SizeF tmpFontSize2 = drawAndReturnSize(drawingPane, text1, font, myDefaultBrush, iPositionY1, iPositionX + iMaxHeight, drawImage.Width - iPositionY1 - nMealMaxWidth, nMealMaxHeight, "left");
+                                                    SizeF tmpFontSize2 = drawAndReturnSize(drawingPane, text1, font, myDefaultBrush, iPositionX, iPositionY + iMaxHeight, drawImage.Width - iPositionX - nMealMaxWidth, nMealMaxHeight, "left");
                                                     if (nMealMaxHeight < (int)tmpFontSize2.Height)
                                                     {
                                                         nMealMaxHeight = (int)tmpFontSize2.Height;
                                                     }
-                                                    iPositionY1 += (int)tmpFontSize2.Width + 2;
+                                                    iPositionX += (int)tmpFontSize2.Width + 2;
                                                     text1 = "";
                                                 }
                                                 iMaxHeight += nMealMaxHeight;
@@ -1004,21 +1003,21 @@ namespace Front.print
                             }
                         }
                         //end update height
-                        iPositionX += iMaxHeight;
+                        iPositionY += iMaxHeight;
                         //下划线
                         if (this.getBool(mealInfo, "partingLine"))
                         {
-                            iPositionX += drawLine(drawingPane, iPositionX, drawImage.Width, pen);
+                            iPositionY += drawLine(drawingPane, iPositionY, drawImage.Width, pen);
 
-                            iPositionX += 2;
+                            iPositionY += 2;
                         }
                     }
                 }
                 // Without a line after every dish, a single line closes the whole dish section.
                 if (!this.getBool(mealInfo, "partingLine"))
                 {
-                    iPositionX += drawLine(drawingPane, iPositionX, drawImage.Width, pen);
-                    iPositionX += 2;
+                    iPositionY += drawLine(drawingPane, iPositionY, drawImage.Width, pen);
+                    iPositionY += 2;
                 }
             }
             #endregion
@@ -1028,10 +1027,10 @@ namespace Front.print
             {
                 Font font = new Font(myDefaultFont.FontFamily.Name, getSingle(noteInfo, "size_1_0", 20) / 2);
                 string orderNote = this.getString(orderInfo, "note").Trim();
-                iPositionX += drawAndReturnHeight(drawingPane, "Note:" + orderNote, font, myDefaultBrush, 0, iPositionX, drawImage.Width);
-                iPositionX += 2;
-                iPositionX += drawLine(drawingPane, iPositionX, drawImage.Width, pen);
-                iPositionX += 2;
+                iPositionY += drawAndReturnHeight(drawingPane, "Note:" + orderNote, font, myDefaultBrush, 0, iPositionY, drawImage.Width);
+                iPositionY += 2;
+                iPositionY += drawLine(drawingPane, iPositionY, drawImage.Width, pen);
+                iPositionY += 2;
             }
             #endregion
             #region==================结算费用开始==================
@@ -1054,7 +1053,7 @@ namespace Front.print
                 Font font = new Font(myDefaultFont.FontFamily.Name, getSingle(expenseInfo, "size_1_0", 20) / 2);
                 int expenseMaxHeight = 0;
                 expenseLabel label = new expenseLabel("Subtotal", "小计", zhExpenseLabelFontSize, enExpenseLabelFontSize);
-                int tmpMaxHeight = drawExpenseLabel(drawingPane, label, iPositionX, drawImage.Width, defaultLanguageCode, languageCodeList, myDefaultFont, myDefaultBrush);
+                int tmpMaxHeight = drawExpenseLabel(drawingPane, label, iPositionY, drawImage.Width, defaultLanguageCode, languageCodeList, myDefaultFont, myDefaultBrush);
                 if (expenseMaxHeight < tmpMaxHeight)
                 {
                     expenseMaxHeight = tmpMaxHeight;
@@ -1062,13 +1061,13 @@ namespace Front.print
                 // The subtotal is the dish amount plus the option amount, in cents. For example,
                 // 1000 + 250 prints "$12.50".
                 decimal smallTotal = (this.getDecimal(orderInfo, "mealAmount") + this.getDecimal(orderInfo, "modifierAmount")) / 100;
-                tmpMaxHeight = drawAndReturnHeight(drawingPane, "$" + smallTotal.ToString("0.00"), font, myDefaultBrush, 0, iPositionX, drawImage.Width, expenseMaxHeight, "right");
+                tmpMaxHeight = drawAndReturnHeight(drawingPane, "$" + smallTotal.ToString("0.00"), font, myDefaultBrush, 0, iPositionY, drawImage.Width, expenseMaxHeight, "right");
                 if (expenseMaxHeight < tmpMaxHeight)
                 {
                     expenseMaxHeight = tmpMaxHeight;
                 }
-                iPositionX += expenseMaxHeight;
-                iPositionX += 2;
+                iPositionY += expenseMaxHeight;
+                iPositionY += 2;
             }
             if (this.getBool(expenseInfo, "discountAmount") && this.getDecimal(orderInfo, "discountAmount") > 0)
             {
@@ -1079,38 +1078,38 @@ namespace Front.print
                 {
                     label = new expenseLabel("Discount Amount", "优惠金额", zhExpenseLabelFontSize, enExpenseLabelFontSize);
                 }
-                int tmpMaxHeight = drawExpenseLabel(drawingPane, label, iPositionX, drawImage.Width, defaultLanguageCode, languageCodeList, myDefaultFont, myDefaultBrush);
+                int tmpMaxHeight = drawExpenseLabel(drawingPane, label, iPositionY, drawImage.Width, defaultLanguageCode, languageCodeList, myDefaultFont, myDefaultBrush);
                 if (expenseMaxHeight < tmpMaxHeight)
                 {
                     expenseMaxHeight = tmpMaxHeight;
                 }
                 decimal smallTotal = this.getDecimal(orderInfo, "discountAmount") / 100;
-                tmpMaxHeight = drawAndReturnHeight(drawingPane, "-$" + smallTotal.ToString("0.00"), font, myDefaultBrush, 0, iPositionX, drawImage.Width, expenseMaxHeight, "right");
+                tmpMaxHeight = drawAndReturnHeight(drawingPane, "-$" + smallTotal.ToString("0.00"), font, myDefaultBrush, 0, iPositionY, drawImage.Width, expenseMaxHeight, "right");
                 if (expenseMaxHeight < tmpMaxHeight)
                 {
                     expenseMaxHeight = tmpMaxHeight;
                 }
-                iPositionX += expenseMaxHeight;
-                iPositionX += 2;
+                iPositionY += expenseMaxHeight;
+                iPositionY += 2;
             }
             if (expenseInfo.ContainsKey("couponDiscountPrice") && this.getBool(expenseInfo, "couponDiscountPrice") && this.getDecimal(orderInfo, "couponDiscountPrice") > 0)
             {
                 Font font = new Font(myDefaultFont.FontFamily.Name, getSingle(expenseInfo, "size_1_0", 20) / 2);
                 int expenseMaxHeight = 0;
                 expenseLabel label = new expenseLabel("Coupon Code", "优惠券", zhExpenseLabelFontSize, enExpenseLabelFontSize);
-                int tmpMaxHeight = drawExpenseLabel(drawingPane, label, iPositionX, drawImage.Width, defaultLanguageCode, languageCodeList, myDefaultFont, myDefaultBrush);
+                int tmpMaxHeight = drawExpenseLabel(drawingPane, label, iPositionY, drawImage.Width, defaultLanguageCode, languageCodeList, myDefaultFont, myDefaultBrush);
                 if (expenseMaxHeight < tmpMaxHeight)
                 {
                     expenseMaxHeight = tmpMaxHeight;
                 }
                 decimal smallTotal = this.getDecimal(orderInfo, "couponDiscountPrice") / 100;
-                tmpMaxHeight = drawAndReturnHeight(drawingPane, "-$" + smallTotal.ToString("0.00"), font, myDefaultBrush, 0, iPositionX, drawImage.Width, expenseMaxHeight, "right");
+                tmpMaxHeight = drawAndReturnHeight(drawingPane, "-$" + smallTotal.ToString("0.00"), font, myDefaultBrush, 0, iPositionY, drawImage.Width, expenseMaxHeight, "right");
                 if (expenseMaxHeight < tmpMaxHeight)
                 {
                     expenseMaxHeight = tmpMaxHeight;
                 }
-                iPositionX += expenseMaxHeight;
-                iPositionX += 2;
+                iPositionY += expenseMaxHeight;
+                iPositionY += 2;
             }
             if (this.getBool(expenseInfo, "tax"))
             {
@@ -1121,19 +1120,19 @@ namespace Front.print
                 {
                     int expenseMaxHeight = 0;
                     expenseLabel label = new expenseLabel("Tax", "税", zhExpenseLabelFontSize, enExpenseLabelFontSize);
-                    int tmpMaxHeight = drawExpenseLabel(drawingPane, label, iPositionX, drawImage.Width, defaultLanguageCode, languageCodeList, myDefaultFont, myDefaultBrush);
+                    int tmpMaxHeight = drawExpenseLabel(drawingPane, label, iPositionY, drawImage.Width, defaultLanguageCode, languageCodeList, myDefaultFont, myDefaultBrush);
                     if (expenseMaxHeight < tmpMaxHeight)
                     {
                         expenseMaxHeight = tmpMaxHeight;
                     }
                     decimal smallTotal = this.getDecimal(orderInfo, "taxFee") / 100;
-                    tmpMaxHeight = drawAndReturnHeight(drawingPane, "$" + smallTotal.ToString("0.00"), font, myDefaultBrush, 0, iPositionX, drawImage.Width, expenseMaxHeight, "right");
+                    tmpMaxHeight = drawAndReturnHeight(drawingPane, "$" + smallTotal.ToString("0.00"), font, myDefaultBrush, 0, iPositionY, drawImage.Width, expenseMaxHeight, "right");
                     if (expenseMaxHeight < tmpMaxHeight)
                     {
                         expenseMaxHeight = tmpMaxHeight;
                     }
-                    iPositionX += expenseMaxHeight;
-                    iPositionX += 2;
+                    iPositionY += expenseMaxHeight;
+                    iPositionY += 2;
                 }
                 else if (this.getObject(orderInfo, "taxFeeVOList") is object[])
                 {
@@ -1169,19 +1168,19 @@ namespace Front.print
                         // example, 0.0825 prints "(8.25%)". The "#.######" format drops trailing
                         // zeros, and a rate of 0 prints "(%)".
                         taxName += "(" + Convert.ToDecimal(this.getDecimal(taxTypeInfo, "rate") * 100000000 / 1000000).ToString("#.######") + "%)";
-                        int tmpMaxHeightT = drawAndReturnHeight(drawingPane, taxName, new Font(myDefaultFont.FontFamily.Name, zhExpenseLabelFontSize / 2), myDefaultBrush, 0, iPositionX, drawImage.Width, "left");
+                        int tmpMaxHeightT = drawAndReturnHeight(drawingPane, taxName, new Font(myDefaultFont.FontFamily.Name, zhExpenseLabelFontSize / 2), myDefaultBrush, 0, iPositionY, drawImage.Width, "left");
                         if (expenseMaxHeight < tmpMaxHeightT)
                         {
                             expenseMaxHeight = tmpMaxHeightT;
                         }
                         decimal smallTotal = this.getDecimal(taxTypeInfo, "taxFee") / 100;
-                        tmpMaxHeightT = drawAndReturnHeight(drawingPane, "$" + smallTotal.ToString("0.00"), font, myDefaultBrush, 0, iPositionX, drawImage.Width, expenseMaxHeight, "right");
+                        tmpMaxHeightT = drawAndReturnHeight(drawingPane, "$" + smallTotal.ToString("0.00"), font, myDefaultBrush, 0, iPositionY, drawImage.Width, expenseMaxHeight, "right");
                         if (expenseMaxHeight < tmpMaxHeightT)
                         {
                             expenseMaxHeight = tmpMaxHeightT;
                         }
-                        iPositionX += expenseMaxHeight;
-                        iPositionX += 2;
+                        iPositionY += expenseMaxHeight;
+                        iPositionY += 2;
                     }
                 }
             }
@@ -1198,38 +1197,38 @@ namespace Front.print
                     tipPercentStr = "(" + tipPercent.ToString() + "%)";
                 }
                 expenseLabel label = new expenseLabel("Tip", "小费", zhExpenseLabelFontSize, enExpenseLabelFontSize, tipPercentStr);
-                int tmpMaxHeight = drawExpenseLabel(drawingPane, label, iPositionX, drawImage.Width, defaultLanguageCode, languageCodeList, myDefaultFont, myDefaultBrush);
+                int tmpMaxHeight = drawExpenseLabel(drawingPane, label, iPositionY, drawImage.Width, defaultLanguageCode, languageCodeList, myDefaultFont, myDefaultBrush);
                 if (expenseMaxHeight < tmpMaxHeight)
                 {
                     expenseMaxHeight = tmpMaxHeight;
                 }
                 decimal smallTotal = this.getDecimal(orderInfo, "tip") / 100;
-                tmpMaxHeight = drawAndReturnHeight(drawingPane, "$" + smallTotal.ToString("0.00"), font, myDefaultBrush, 0, iPositionX, drawImage.Width, expenseMaxHeight, "right");
+                tmpMaxHeight = drawAndReturnHeight(drawingPane, "$" + smallTotal.ToString("0.00"), font, myDefaultBrush, 0, iPositionY, drawImage.Width, expenseMaxHeight, "right");
                 if (expenseMaxHeight < tmpMaxHeight)
                 {
                     expenseMaxHeight = tmpMaxHeight;
                 }
-                iPositionX += expenseMaxHeight;
-                iPositionX += 2;
+                iPositionY += expenseMaxHeight;
+                iPositionY += 2;
             }
             if (this.getBool(expenseInfo, "boxFee") && this.getDecimal(orderInfo, "boxFee") > 0)
             {
                 Font font = new Font(myDefaultFont.FontFamily.Name, getSingle(expenseInfo, "size_1_0", 20) / 2);
                 int expenseMaxHeight = 0;
                 expenseLabel label = new expenseLabel("Packaging Fee", "打包费", zhExpenseLabelFontSize, enExpenseLabelFontSize);
-                int tmpMaxHeight = drawExpenseLabel(drawingPane, label, iPositionX, drawImage.Width, defaultLanguageCode, languageCodeList, myDefaultFont, myDefaultBrush);
+                int tmpMaxHeight = drawExpenseLabel(drawingPane, label, iPositionY, drawImage.Width, defaultLanguageCode, languageCodeList, myDefaultFont, myDefaultBrush);
                 if (expenseMaxHeight < tmpMaxHeight)
                 {
                     expenseMaxHeight = tmpMaxHeight;
                 }
                 decimal smallTotal = this.getDecimal(orderInfo, "boxFee") / 100;
-                tmpMaxHeight = drawAndReturnHeight(drawingPane, "$" + smallTotal.ToString("0.00"), font, myDefaultBrush, 0, iPositionX, drawImage.Width, expenseMaxHeight, "right");
+                tmpMaxHeight = drawAndReturnHeight(drawingPane, "$" + smallTotal.ToString("0.00"), font, myDefaultBrush, 0, iPositionY, drawImage.Width, expenseMaxHeight, "right");
                 if (expenseMaxHeight < tmpMaxHeight)
                 {
                     expenseMaxHeight = tmpMaxHeight;
                 }
-                iPositionX += expenseMaxHeight;
-                iPositionX += 2;
+                iPositionY += expenseMaxHeight;
+                iPositionY += 2;
             }
             if (this.getBool(expenseInfo, "serviceFee") && this.getDecimal(orderInfo, "serviceFee") > 0)
             {
@@ -1240,18 +1239,18 @@ namespace Front.print
                     Font font = new Font(myDefaultFont.FontFamily.Name, getSingle(expenseInfo, "size_1_0", 20) / 2);
                     int expenseMaxHeight = 0;
                     expenseLabel label = new expenseLabel("Service Charge", "服务费", zhExpenseLabelFontSize, enExpenseLabelFontSize);
-                    int tmpMaxHeight = drawExpenseLabel(drawingPane, label, iPositionX, drawImage.Width, defaultLanguageCode, languageCodeList, myDefaultFont, myDefaultBrush);
+                    int tmpMaxHeight = drawExpenseLabel(drawingPane, label, iPositionY, drawImage.Width, defaultLanguageCode, languageCodeList, myDefaultFont, myDefaultBrush);
                     if (expenseMaxHeight < tmpMaxHeight)
                     {
                         expenseMaxHeight = tmpMaxHeight;
                     }
-                    tmpMaxHeight = drawAndReturnHeight(drawingPane, "$" + smallTotal.ToString("0.00"), font, myDefaultBrush, 0, iPositionX, drawImage.Width, expenseMaxHeight, "right");
+                    tmpMaxHeight = drawAndReturnHeight(drawingPane, "$" + smallTotal.ToString("0.00"), font, myDefaultBrush, 0, iPositionY, drawImage.Width, expenseMaxHeight, "right");
                     if (expenseMaxHeight < tmpMaxHeight)
                     {
                         expenseMaxHeight = tmpMaxHeight;
                     }
-                    iPositionX += expenseMaxHeight;
-                    iPositionX += 2;
+                    iPositionY += expenseMaxHeight;
+                    iPositionY += 2;
                 }
             }
             // The delivery fee is printed only for orders of type 2.
@@ -1260,39 +1259,39 @@ namespace Front.print
                 Font font = new Font(myDefaultFont.FontFamily.Name, getSingle(expenseInfo, "size_1_0", 20) / 2);
                 int expenseMaxHeight = 0;
                 expenseLabel label = new expenseLabel("Delivery Fee", "配送费", zhExpenseLabelFontSize, enExpenseLabelFontSize);
-                int tmpMaxHeight = drawExpenseLabel(drawingPane, label, iPositionX, drawImage.Width, defaultLanguageCode, languageCodeList, myDefaultFont, myDefaultBrush);
+                int tmpMaxHeight = drawExpenseLabel(drawingPane, label, iPositionY, drawImage.Width, defaultLanguageCode, languageCodeList, myDefaultFont, myDefaultBrush);
                 if (expenseMaxHeight < tmpMaxHeight)
                 {
                     expenseMaxHeight = tmpMaxHeight;
                 }
                 decimal smallTotal = this.getDecimal(orderInfo, "deliveryFee") / 100;
-                tmpMaxHeight = drawAndReturnHeight(drawingPane, "$" + smallTotal.ToString("0.00"), font, myDefaultBrush, 0, iPositionX, drawImage.Width, expenseMaxHeight, "right");
+                tmpMaxHeight = drawAndReturnHeight(drawingPane, "$" + smallTotal.ToString("0.00"), font, myDefaultBrush, 0, iPositionY, drawImage.Width, expenseMaxHeight, "right");
                 if (expenseMaxHeight < tmpMaxHeight)
                 {
                     expenseMaxHeight = tmpMaxHeight;
                 }
-                iPositionX += expenseMaxHeight;
-                iPositionX += 2;
+                iPositionY += expenseMaxHeight;
+                iPositionY += 2;
             }
             if (!isThirdChannel && this.getBool(expenseInfo, "convFee"))
             {
                 Font font = new Font(myDefaultFont.FontFamily.Name, getSingle(expenseInfo, "size_1_0", 20) / 2);
                 int expenseMaxHeight = 0;
                 expenseLabel label = new expenseLabel("Convenience Fee", "平台费", zhExpenseLabelFontSize, enExpenseLabelFontSize);
-                int tmpMaxHeight = drawExpenseLabel(drawingPane, label, iPositionX, drawImage.Width, defaultLanguageCode, languageCodeList, myDefaultFont, myDefaultBrush);
+                int tmpMaxHeight = drawExpenseLabel(drawingPane, label, iPositionY, drawImage.Width, defaultLanguageCode, languageCodeList, myDefaultFont, myDefaultBrush);
                 if (expenseMaxHeight < tmpMaxHeight)
                 {
                     expenseMaxHeight = tmpMaxHeight;
                 }
                 // A missing convFee prints "$0.00" instead of hiding the line.
                 decimal smallTotal = (orderInfo.ContainsKey("convFee") ? this.getDecimal(orderInfo, "convFee") : 0) / 100;
-                tmpMaxHeight = drawAndReturnHeight(drawingPane, "$" + smallTotal.ToString("0.00"), font, myDefaultBrush, 0, iPositionX, drawImage.Width, expenseMaxHeight, "right");
+                tmpMaxHeight = drawAndReturnHeight(drawingPane, "$" + smallTotal.ToString("0.00"), font, myDefaultBrush, 0, iPositionY, drawImage.Width, expenseMaxHeight, "right");
                 if (expenseMaxHeight < tmpMaxHeight)
                 {
                     expenseMaxHeight = tmpMaxHeight;
                 }
-                iPositionX += expenseMaxHeight;
-                iPositionX += 2;
+                iPositionY += expenseMaxHeight;
+                iPositionY += 2;
             }
             //转账手续费
             if (!isThirdChannel && this.getBool(expenseInfo, "transactionFee"))
@@ -1305,19 +1304,19 @@ namespace Front.print
                 {
                     label = new expenseLabel(this.getString(orderInfo, "transactionFeeName").Trim(), this.getString(orderInfo, "transactionFeeName").Trim(), zhExpenseLabelFontSize, enExpenseLabelFontSize);
                 }
-                int tmpMaxHeight = drawExpenseLabel(drawingPane, label, iPositionX, drawImage.Width, defaultLanguageCode, languageCodeList, myDefaultFont, myDefaultBrush);
+                int tmpMaxHeight = drawExpenseLabel(drawingPane, label, iPositionY, drawImage.Width, defaultLanguageCode, languageCodeList, myDefaultFont, myDefaultBrush);
                 if (expenseMaxHeight < tmpMaxHeight)
                 {
                     expenseMaxHeight = tmpMaxHeight;
                 }
                 decimal smallTotal = this.getDecimal(orderInfo, "transactionFee") / 100;
-                tmpMaxHeight = drawAndReturnHeight(drawingPane, "$" + smallTotal.ToString("0.00"), font, myDefaultBrush, 0, iPositionX, drawImage.Width, expenseMaxHeight, "right");
+                tmpMaxHeight = drawAndReturnHeight(drawingPane, "$" + smallTotal.ToString("0.00"), font, myDefaultBrush, 0, iPositionY, drawImage.Width, expenseMaxHeight, "right");
                 if (expenseMaxHeight < tmpMaxHeight)
                 {
                     expenseMaxHeight = tmpMaxHeight;
                 }
-                iPositionX += expenseMaxHeight;
-                iPositionX += 2;
+                iPositionY += expenseMaxHeight;
+                iPositionY += 2;
             }
             if (this.getBool(expenseInfo, "subTotal"))
             {
@@ -1336,25 +1335,25 @@ namespace Front.print
                 Font font = new Font(myDefaultFont.FontFamily.Name, getSingle(expenseInfo, "size_2_0", 20) / 2);
                 int expenseMaxHeight = 0;
                 expenseLabel label = new expenseLabel("Total", "总计", zhExpenseLabelFontSize2, enExpenseLabelFontSize2);
-                int tmpMaxHeight = drawExpenseLabel(drawingPane, label, iPositionX, drawImage.Width, defaultLanguageCode, languageCodeList, myDefaultFont, myDefaultBrush);
+                int tmpMaxHeight = drawExpenseLabel(drawingPane, label, iPositionY, drawImage.Width, defaultLanguageCode, languageCodeList, myDefaultFont, myDefaultBrush);
                 if (expenseMaxHeight < tmpMaxHeight)
                 {
                     expenseMaxHeight = tmpMaxHeight;
                 }
                 decimal smallTotal = this.getDecimal(orderInfo, "subTotal") / 100;
-                tmpMaxHeight = drawAndReturnHeight(drawingPane, "$" + smallTotal.ToString("0.00"), font, myDefaultBrush, 0, iPositionX, drawImage.Width, expenseMaxHeight, "right");
+                tmpMaxHeight = drawAndReturnHeight(drawingPane, "$" + smallTotal.ToString("0.00"), font, myDefaultBrush, 0, iPositionY, drawImage.Width, expenseMaxHeight, "right");
                 if (expenseMaxHeight < tmpMaxHeight)
                 {
                     expenseMaxHeight = tmpMaxHeight;
                 }
-                iPositionX += expenseMaxHeight;
-                iPositionX += 2;
+                iPositionY += expenseMaxHeight;
+                iPositionY += 2;
             }
             if (!isThirdChannel && this.getBool(expenseInfo, "cardCashPrice"))
             {
                 //线
-                iPositionX += drawLine(drawingPane, iPositionX, drawImage.Width, pen);
-                iPositionX += 2;
+                iPositionY += drawLine(drawingPane, iPositionY, drawImage.Width, pen);
+                iPositionY += 2;
                 float zhExpenseLabelFontSize2 = zhExpenseLabelFontSize;
                 float enExpenseLabelFontSize2 = enExpenseLabelFontSize;
                 if (expenseInfo.ContainsKey("size_2_" + enLang.ToString()))
@@ -1370,38 +1369,38 @@ namespace Front.print
                 int cardPriceHeight = 0;
                 // Card price and cash price sit in two half-width columns, with the labels on one
                 // row and the amounts on the next. A "/" is centred vertically across both rows.
-                int thisTmpMaxHeight = drawAndReturnHeight(drawingPane, defaultLanguageCode == "zh-hans" ? "刷卡价" : "Card Price", myDefaultFont, myDefaultBrush, 0, iPositionX, (drawImage.Width / 2), "center");
+                int thisTmpMaxHeight = drawAndReturnHeight(drawingPane, defaultLanguageCode == "zh-hans" ? "刷卡价" : "Card Price", myDefaultFont, myDefaultBrush, 0, iPositionY, (drawImage.Width / 2), "center");
                 if (pMaxHeight < thisTmpMaxHeight)
                 {
                     pMaxHeight = thisTmpMaxHeight;
                 }
-                thisTmpMaxHeight = drawAndReturnHeight(drawingPane, defaultLanguageCode == "zh-hans" ? "现金价" : "Cash Price", myDefaultFont, myDefaultBrush, (drawImage.Width / 2), iPositionX, (drawImage.Width / 2), "center");
+                thisTmpMaxHeight = drawAndReturnHeight(drawingPane, defaultLanguageCode == "zh-hans" ? "现金价" : "Cash Price", myDefaultFont, myDefaultBrush, (drawImage.Width / 2), iPositionY, (drawImage.Width / 2), "center");
                 if (pMaxHeight < thisTmpMaxHeight)
                 {
                     pMaxHeight = thisTmpMaxHeight;
                 }
                 cardPriceHeight += pMaxHeight;
                 pMaxHeight = 0;
-                thisTmpMaxHeight = drawAndReturnHeight(drawingPane, "$" + (this.getDecimal(orderInfo, "cardPrice") / 100).ToString("0.00"), myDefaultFont, myDefaultBrush, 0, iPositionX + cardPriceHeight, (drawImage.Width / 2), "center");
+                thisTmpMaxHeight = drawAndReturnHeight(drawingPane, "$" + (this.getDecimal(orderInfo, "cardPrice") / 100).ToString("0.00"), myDefaultFont, myDefaultBrush, 0, iPositionY + cardPriceHeight, (drawImage.Width / 2), "center");
                 if (pMaxHeight < thisTmpMaxHeight)
                 {
                     pMaxHeight = thisTmpMaxHeight;
                 }
-                thisTmpMaxHeight = drawAndReturnHeight(drawingPane, "$" + (this.getDecimal(orderInfo, "cashPrice") / 100).ToString("0.00"), myDefaultFont, myDefaultBrush, (drawImage.Width / 2), iPositionX + cardPriceHeight, (drawImage.Width / 2), "center");
+                thisTmpMaxHeight = drawAndReturnHeight(drawingPane, "$" + (this.getDecimal(orderInfo, "cashPrice") / 100).ToString("0.00"), myDefaultFont, myDefaultBrush, (drawImage.Width / 2), iPositionY + cardPriceHeight, (drawImage.Width / 2), "center");
                 if (pMaxHeight < thisTmpMaxHeight)
                 {
                     pMaxHeight = thisTmpMaxHeight;
                 }
                 cardPriceHeight += pMaxHeight;
-                drawingPane.DrawString("/", myDefaultFont, myDefaultBrush, new Rectangle(0, iPositionX, drawImage.Width, cardPriceHeight), this.getAlign("center"));
-                iPositionX += cardPriceHeight;
-                iPositionX += 2;
+                drawingPane.DrawString("/", myDefaultFont, myDefaultBrush, new Rectangle(0, iPositionY, drawImage.Width, cardPriceHeight), this.getAlign("center"));
+                iPositionY += cardPriceHeight;
+                iPositionY += 2;
             }
             #endregion
             #region ==================支付信息开始==================
             //line
-            iPositionX += drawLine(drawingPane, iPositionX, drawImage.Width, pen);
-            iPositionX += 2;
+            iPositionY += drawLine(drawingPane, iPositionY, drawImage.Width, pen);
+            iPositionY += 2;
             Dictionary<string, object> payInfo = this.getDict(ticketConfig, "pay");
             if (this.getBool(payInfo, "showPart"))
             {
@@ -1414,7 +1413,7 @@ namespace Front.print
                 if (this.getBool(payInfo, "orderSn"))
                 {
                     tmpMaxHeight = 0;
-                    SizeF tmpSize = drawAndReturnSize(drawingPane, defaultLanguageCode == "zh-hans" ? "订单号" : "Order Number", font, myDefaultBrush, 0, iPositionX, drawImage.Width, "left");
+                    SizeF tmpSize = drawAndReturnSize(drawingPane, defaultLanguageCode == "zh-hans" ? "订单号" : "Order Number", font, myDefaultBrush, 0, iPositionY, drawImage.Width, "left");
                     int tmpMHeight = (int)tmpSize.Height + 1;
                     if (tmpMaxHeight < tmpMHeight)
                     {
@@ -1422,35 +1421,35 @@ namespace Front.print
                     }
                     // The order number is right-aligned in the space left after the label plus 2
                     // pixels.
-                    tmpMHeight = drawAndReturnHeight(drawingPane, this.getString(orderInfo, "orderSn").Trim(), font, myDefaultBrush, (int)tmpSize.Width + 2, iPositionX, drawImage.Width - (int)tmpSize.Width - 2, "right");
+                    tmpMHeight = drawAndReturnHeight(drawingPane, this.getString(orderInfo, "orderSn").Trim(), font, myDefaultBrush, (int)tmpSize.Width + 2, iPositionY, drawImage.Width - (int)tmpSize.Width - 2, "right");
                     if (tmpMaxHeight < tmpMHeight)
                     {
                         tmpMaxHeight = tmpMHeight;
                     }
                     tmpMaxHeight += 2;
-                    iPositionX += tmpMaxHeight;
+                    iPositionY += tmpMaxHeight;
                 }
                 if (isThirdChannel)
                 {
                     tmpMaxHeight = 0;
-                    SizeF tmpSize = drawAndReturnSize(drawingPane, (defaultLanguageCode == "zh-hans" ? "订单号" : "Order Number") + "(" + thirdChannelName + ")", font, myDefaultBrush, 0, iPositionX, drawImage.Width, "left");
+                    SizeF tmpSize = drawAndReturnSize(drawingPane, (defaultLanguageCode == "zh-hans" ? "订单号" : "Order Number") + "(" + thirdChannelName + ")", font, myDefaultBrush, 0, iPositionY, drawImage.Width, "left");
                     int tmpMHeight = (int)tmpSize.Height + 1;
                     if (tmpMaxHeight < tmpMHeight)
                     {
                         tmpMaxHeight = tmpMHeight;
                     }
-                    tmpMHeight = drawAndReturnHeight(drawingPane, this.getString(orderInfo, "channelOrderId"), font, myDefaultBrush, (int)tmpSize.Width + 2, iPositionX, drawImage.Width - (int)tmpSize.Width - 2, "right");
+                    tmpMHeight = drawAndReturnHeight(drawingPane, this.getString(orderInfo, "channelOrderId"), font, myDefaultBrush, (int)tmpSize.Width + 2, iPositionY, drawImage.Width - (int)tmpSize.Width - 2, "right");
                     if (tmpMaxHeight < tmpMHeight)
                     {
                         tmpMaxHeight = tmpMHeight;
                     }
                     tmpMaxHeight += 2;
-                    iPositionX += tmpMaxHeight;
+                    iPositionY += tmpMaxHeight;
                 }
                 if (this.getBool(payInfo, "payStatus"))
                 {
                     tmpMaxHeight = 0;
-                    int tmpMHeight = drawAndReturnHeight(drawingPane, defaultLanguageCode == "zh-hans" ? "支付状态" : "Payment Status", font, myDefaultBrush, 0, iPositionX, drawImage.Width);
+                    int tmpMHeight = drawAndReturnHeight(drawingPane, defaultLanguageCode == "zh-hans" ? "支付状态" : "Payment Status", font, myDefaultBrush, 0, iPositionY, drawImage.Width);
                     if (tmpMaxHeight < tmpMHeight)
                     {
                         tmpMaxHeight = tmpMHeight;
@@ -1459,36 +1458,36 @@ namespace Front.print
                     // label.
                     if (payStatusDic.ContainsKey(this.getString(orderInfo, "payStatus")))
                     {
-                        tmpMHeight = drawAndReturnHeight(drawingPane, defaultLanguageCode == "zh-hans" ? payStatusDic[this.getString(orderInfo, "payStatus")].Zh : payStatusDic[this.getString(orderInfo, "payStatus")].En, font, myDefaultBrush, 0, iPositionX, drawImage.Width, "right");
+                        tmpMHeight = drawAndReturnHeight(drawingPane, defaultLanguageCode == "zh-hans" ? payStatusDic[this.getString(orderInfo, "payStatus")].Zh : payStatusDic[this.getString(orderInfo, "payStatus")].En, font, myDefaultBrush, 0, iPositionY, drawImage.Width, "right");
                         if (tmpMaxHeight < tmpMHeight)
                         {
                             tmpMaxHeight = tmpMHeight;
                         }
                     }
-                    iPositionX += tmpMaxHeight;
-                    iPositionX += 2;
+                    iPositionY += tmpMaxHeight;
+                    iPositionY += 2;
                 }
                 if (this.getBool(payInfo, "payType"))
                 {
                     tmpMaxHeight = 0;
-                    int tmpMHeight = drawAndReturnHeight(drawingPane, defaultLanguageCode == "zh-hans" ? "支付方式" : "Payment Method", font, myDefaultBrush, 0, iPositionX, drawImage.Width);
+                    int tmpMHeight = drawAndReturnHeight(drawingPane, defaultLanguageCode == "zh-hans" ? "支付方式" : "Payment Method", font, myDefaultBrush, 0, iPositionY, drawImage.Width);
                     if (tmpMaxHeight < tmpMHeight)
                     {
                         tmpMaxHeight = tmpMHeight;
                     }
                     if (payTypeDic.ContainsKey(this.getString(orderInfo, "payType")))
                     {
-                        tmpMHeight = drawAndReturnHeight(drawingPane, defaultLanguageCode == "zh-hans" ? payTypeDic[this.getString(orderInfo, "payType")].Zh : payTypeDic[this.getString(orderInfo, "payType")].En, font, myDefaultBrush, 0, iPositionX, drawImage.Width, "right");
+                        tmpMHeight = drawAndReturnHeight(drawingPane, defaultLanguageCode == "zh-hans" ? payTypeDic[this.getString(orderInfo, "payType")].Zh : payTypeDic[this.getString(orderInfo, "payType")].En, font, myDefaultBrush, 0, iPositionY, drawImage.Width, "right");
                         if (tmpMaxHeight < tmpMHeight)
                         {
                             tmpMaxHeight = tmpMHeight;
                         }
                     }
-                    iPositionX += tmpMaxHeight;
-                    iPositionX += 2;
+                    iPositionY += tmpMaxHeight;
+                    iPositionY += 2;
                 }
-                iPositionX += drawLine(drawingPane, iPositionX, drawImage.Width, pen);
-                iPositionX += 2;
+                iPositionY += drawLine(drawingPane, iPositionY, drawImage.Width, pen);
+                iPositionY += 2;
             }
             // Kitchen tickets end with the channel name, or with the order type label for
             // third-party channel orders.
@@ -1501,9 +1500,9 @@ namespace Front.print
                     int ordertypeId = getInt32(orderInfo, "orderType");
                     PrintOrderChannelNameStr = orderTypeDic.ContainsKey(ordertypeId.ToString()) ? (defaultLanguageCode == "zh-hans" ? orderTypeDic[ordertypeId.ToString()].Zh : orderTypeDic[ordertypeId.ToString()].En) : PrintOrderChannelNameStr;
                 }
-                iPositionX += drawAndReturnHeight(drawingPane, PrintOrderChannelNameStr, myDefaultFont, myDefaultBrush, 0, iPositionX, drawImage.Width, "center");
-                iPositionX += drawLine(drawingPane, iPositionX, drawImage.Width, pen);
-                iPositionX += 2;
+                iPositionY += drawAndReturnHeight(drawingPane, PrintOrderChannelNameStr, myDefaultFont, myDefaultBrush, 0, iPositionY, drawImage.Width, "center");
+                iPositionY += drawLine(drawingPane, iPositionY, drawImage.Width, pen);
+                iPositionY += 2;
             }
             #endregion
             #region==================底部信息开始==================
@@ -1517,18 +1516,18 @@ namespace Front.print
                 {
                     if (this.getString(footerInfo, "imageInstructions").Length > 0)
                     {
-                        iPositionX += drawAndReturnHeight(drawingPane, this.getString(footerInfo, "imageInstructions"), font, myDefaultBrush, 0, iPositionX, drawImage.Width, "center");
+                        iPositionY += drawAndReturnHeight(drawingPane, this.getString(footerInfo, "imageInstructions"), font, myDefaultBrush, 0, iPositionY, drawImage.Width, "center");
                     }
                     if (this.getString(footerInfo, "imageUrl").Length > 0)
                     {
-                        iPositionX += this.drawImage(drawingPane, this.getString(footerInfo, "imageUrl").Trim(), iPositionX, drawImage.Width, 260);
+                        iPositionY += this.drawImage(drawingPane, this.getString(footerInfo, "imageUrl").Trim(), iPositionY, drawImage.Width, 260);
                     }
                 }
                 font = new Font(myDefaultFont.FontFamily.Name, getSingle(footerInfo, "size_2_0", 20) / 2);
                 if (this.getBool(footerInfo, "bottomText") && this.getString(footerInfo, "bottomTextInstructions").Length > 0)
                 {
-                    iPositionX += drawAndReturnHeight(drawingPane, this.getString(footerInfo, "bottomTextInstructions"), font, myDefaultBrush, 0, iPositionX, drawImage.Width, "center");
-                    iPositionX += 2;
+                    iPositionY += drawAndReturnHeight(drawingPane, this.getString(footerInfo, "bottomTextInstructions"), font, myDefaultBrush, 0, iPositionY, drawImage.Width, "center");
+                    iPositionY += 2;
                 }
                 // The footer reads "PRINTED:" followed by the current time and/or the scheme name,
                 // with no separator between them.
@@ -1544,22 +1543,22 @@ namespace Front.print
                     {
                         footerTip += this.getString(printInfo, "name");
                     }
-                    iPositionX += drawAndReturnHeight(drawingPane, footerTip, font, myDefaultBrush, 0, iPositionX, drawImage.Width, "center");
-                    iPositionX += 2;
+                    iPositionY += drawAndReturnHeight(drawingPane, footerTip, font, myDefaultBrush, 0, iPositionY, drawImage.Width, "center");
+                    iPositionY += 2;
                 }
 
             }
 
             // The closing line is drawn whether or not any section above was drawn.
-            iPositionX += drawLine(drawingPane, iPositionX, drawImage.Width, pen);
+            iPositionY += drawLine(drawingPane, iPositionY, drawImage.Width, pen);
             #endregion
             //结束
             /*************打印内容结束**************/
             //画布加长
-            iPositionX += 80;
+            iPositionY += 80;
             // A small mark is drawn 80 pixels below the last content. This means the printed or
             // saved area includes that extra space at the end.
-            drawingPane.DrawString("..", myDefaultFont, myDefaultBrush, 0, iPositionX);
+            drawingPane.DrawString("..", myDefaultFont, myDefaultBrush, 0, iPositionY);
             //是否打印
             if (printer == null || this._iniFile.IniReadvalue("PRINTER", "TOIMAGE", (object)"FALSE") == "TRUE")
             {
@@ -1582,7 +1581,7 @@ namespace Front.print
 
                 // Only the used part of the tall canvas is copied: the drawn height plus 80 pixels
                 // of margin.
-                using Bitmap drawImageCC = new Bitmap(drawImage.Width, iPositionX + 80);
+                using Bitmap drawImageCC = new Bitmap(drawImage.Width, iPositionY + 80);
                 drawImageCC.SetResolution(mResolution * bangding, mResolution * bangding);
                 //获取画布
                 using Graphics drawingPaneCC = Graphics.FromImage(drawImageCC);
@@ -1623,18 +1622,18 @@ namespace Front.print
                     // This is a ceiling division, so the last block may be shorter than the
                     // others. For example, a drawn height of 1000 plus 80 with blocks of 300 gives
                     // 4 blocks of 300, 300, 300 and 180.
-                    int iBlockMaxNumber = (((iPositionX + 80) + block_size - 1) / block_size);
+                    int iBlockMaxNumber = (((iPositionY + 80) + block_size - 1) / block_size);
                     var tmpMsg = UserConfig.getBaseLogMsg();
-                    tmpMsg.content = "分为:" + iBlockMaxNumber + "页进行打印，每页高度:" + block_size + "总高度:" + Convert.ToString(iPositionX + 80);
+                    tmpMsg.content = "分为:" + iBlockMaxNumber + "页进行打印，每页高度:" + block_size + "总高度:" + Convert.ToString(iPositionY + 80);
                     UserConfig.globalSqlite.addLog("printerJob", (int)Front.utils.helper.LogCodeHelper.LogCode.PrinterBlockImageS, tmpMsg);
                     for (int blocki = 0; blocki < iBlockMaxNumber; blocki++)
                     {
                         int currentPrintH = block_size;
                         // The final block is cut down to the remaining height so that nothing is
-                        // sent past iPositionX + 80.
-                        if (((blocki + 1) * block_size) > (iPositionX + 80))
+                        // sent past iPositionY + 80.
+                        if (((blocki + 1) * block_size) > (iPositionY + 80))
                         {
-                            currentPrintH = (iPositionX + 80) - (blocki * block_size);
+                            currentPrintH = (iPositionY + 80) - (blocki * block_size);
                         }
                         printer.SendBitmap(drawImage, blocki * block_size, drawImage.Width, currentPrintH);
                         // There is a 200 ms pause after each block is sent before the next one.
