@@ -1034,25 +1034,25 @@ namespace Front.print
             }
             #endregion
             #region==================结算费用开始==================
-            float zhExpenseLabelFontSize = 8f;
             float enExpenseLabelFontSize = 8f;
+            float zhExpenseLabelFontSize = 8f;
             Dictionary<string, object> expenseInfo = this.getDict(ticketConfig, "expense");
             // Expense labels can take their sizes from the language-specific keys size_1_<id>.
             // When a key is missing, the size stays at 8, which is 4 pt.
             if (expenseInfo != null && expenseInfo.ContainsKey("size_1_" + enLang.ToString()))
             {
-                zhExpenseLabelFontSize = getSingle(expenseInfo, "size_1_" + enLang.ToString(), 20);
+                enExpenseLabelFontSize = getSingle(expenseInfo, "size_1_" + enLang.ToString(), 20);
             }
             if (expenseInfo != null && expenseInfo.ContainsKey("size_1_" + zhLang.ToString()))
             {
-                enExpenseLabelFontSize = getSingle(expenseInfo, "size_1_" + zhLang.ToString(), 20);
+                zhExpenseLabelFontSize = getSingle(expenseInfo, "size_1_" + zhLang.ToString(), 20);
             }
 
             if (this.getBool(expenseInfo, "smallTotal"))
             {
                 Font font = new Font(myDefaultFont.FontFamily.Name, getSingle(expenseInfo, "size_1_0", 20) / 2);
                 int expenseMaxHeight = 0;
-                expenseLabel label = new expenseLabel("Subtotal", "小计", zhExpenseLabelFontSize, enExpenseLabelFontSize);
+                expenseLabel label = new expenseLabel("Subtotal", "小计", enExpenseLabelFontSize, zhExpenseLabelFontSize);
                 int tmpMaxHeight = drawExpenseLabel(drawingPane, label, iPositionY, drawImage.Width, defaultLanguageCode, languageCodeList, myDefaultFont, myDefaultBrush);
                 if (expenseMaxHeight < tmpMaxHeight)
                 {
@@ -1073,10 +1073,10 @@ namespace Front.print
             {
                 Font font = new Font(myDefaultFont.FontFamily.Name, getSingle(expenseInfo, "size_1_0", 20) / 2);
                 int expenseMaxHeight = 0;
-                expenseLabel label = new expenseLabel("Redeem Points", "积分抵现", zhExpenseLabelFontSize, enExpenseLabelFontSize);
+                expenseLabel label = new expenseLabel("Redeem Points", "积分抵现", enExpenseLabelFontSize, zhExpenseLabelFontSize);
                 if (isThirdChannel)
                 {
-                    label = new expenseLabel("Discount Amount", "优惠金额", zhExpenseLabelFontSize, enExpenseLabelFontSize);
+                    label = new expenseLabel("Discount Amount", "优惠金额", enExpenseLabelFontSize, zhExpenseLabelFontSize);
                 }
                 int tmpMaxHeight = drawExpenseLabel(drawingPane, label, iPositionY, drawImage.Width, defaultLanguageCode, languageCodeList, myDefaultFont, myDefaultBrush);
                 if (expenseMaxHeight < tmpMaxHeight)
@@ -1096,7 +1096,7 @@ namespace Front.print
             {
                 Font font = new Font(myDefaultFont.FontFamily.Name, getSingle(expenseInfo, "size_1_0", 20) / 2);
                 int expenseMaxHeight = 0;
-                expenseLabel label = new expenseLabel("Coupon Code", "优惠券", zhExpenseLabelFontSize, enExpenseLabelFontSize);
+                expenseLabel label = new expenseLabel("Coupon Code", "优惠券", enExpenseLabelFontSize, zhExpenseLabelFontSize);
                 int tmpMaxHeight = drawExpenseLabel(drawingPane, label, iPositionY, drawImage.Width, defaultLanguageCode, languageCodeList, myDefaultFont, myDefaultBrush);
                 if (expenseMaxHeight < tmpMaxHeight)
                 {
@@ -1119,7 +1119,7 @@ namespace Front.print
                 if (isThirdChannel)
                 {
                     int expenseMaxHeight = 0;
-                    expenseLabel label = new expenseLabel("Tax", "税", zhExpenseLabelFontSize, enExpenseLabelFontSize);
+                    expenseLabel label = new expenseLabel("Tax", "税", enExpenseLabelFontSize, zhExpenseLabelFontSize);
                     int tmpMaxHeight = drawExpenseLabel(drawingPane, label, iPositionY, drawImage.Width, defaultLanguageCode, languageCodeList, myDefaultFont, myDefaultBrush);
                     if (expenseMaxHeight < tmpMaxHeight)
                     {
@@ -1168,7 +1168,7 @@ namespace Front.print
                         // example, 0.0825 prints "(8.25%)". The "#.######" format drops trailing
                         // zeros, and a rate of 0 prints "(%)".
                         taxName += "(" + Convert.ToDecimal(this.getDecimal(taxTypeInfo, "rate") * 100000000 / 1000000).ToString("#.######") + "%)";
-                        int tmpMaxHeightT = drawAndReturnHeight(drawingPane, taxName, new Font(myDefaultFont.FontFamily.Name, zhExpenseLabelFontSize / 2), myDefaultBrush, 0, iPositionY, drawImage.Width, "left");
+                        int tmpMaxHeightT = drawAndReturnHeight(drawingPane, taxName, new Font(myDefaultFont.FontFamily.Name, enExpenseLabelFontSize / 2), myDefaultBrush, 0, iPositionY, drawImage.Width, "left");
                         if (expenseMaxHeight < tmpMaxHeightT)
                         {
                             expenseMaxHeight = tmpMaxHeightT;
@@ -1196,7 +1196,7 @@ namespace Front.print
                     // "Tip(15%)".
                     tipPercentStr = "(" + tipPercent.ToString() + "%)";
                 }
-                expenseLabel label = new expenseLabel("Tip", "小费", zhExpenseLabelFontSize, enExpenseLabelFontSize, tipPercentStr);
+                expenseLabel label = new expenseLabel("Tip", "小费", enExpenseLabelFontSize, zhExpenseLabelFontSize, tipPercentStr);
                 int tmpMaxHeight = drawExpenseLabel(drawingPane, label, iPositionY, drawImage.Width, defaultLanguageCode, languageCodeList, myDefaultFont, myDefaultBrush);
                 if (expenseMaxHeight < tmpMaxHeight)
                 {
@@ -1215,7 +1215,7 @@ namespace Front.print
             {
                 Font font = new Font(myDefaultFont.FontFamily.Name, getSingle(expenseInfo, "size_1_0", 20) / 2);
                 int expenseMaxHeight = 0;
-                expenseLabel label = new expenseLabel("Packaging Fee", "打包费", zhExpenseLabelFontSize, enExpenseLabelFontSize);
+                expenseLabel label = new expenseLabel("Packaging Fee", "打包费", enExpenseLabelFontSize, zhExpenseLabelFontSize);
                 int tmpMaxHeight = drawExpenseLabel(drawingPane, label, iPositionY, drawImage.Width, defaultLanguageCode, languageCodeList, myDefaultFont, myDefaultBrush);
                 if (expenseMaxHeight < tmpMaxHeight)
                 {
@@ -1238,7 +1238,7 @@ namespace Front.print
                 {
                     Font font = new Font(myDefaultFont.FontFamily.Name, getSingle(expenseInfo, "size_1_0", 20) / 2);
                     int expenseMaxHeight = 0;
-                    expenseLabel label = new expenseLabel("Service Charge", "服务费", zhExpenseLabelFontSize, enExpenseLabelFontSize);
+                    expenseLabel label = new expenseLabel("Service Charge", "服务费", enExpenseLabelFontSize, zhExpenseLabelFontSize);
                     int tmpMaxHeight = drawExpenseLabel(drawingPane, label, iPositionY, drawImage.Width, defaultLanguageCode, languageCodeList, myDefaultFont, myDefaultBrush);
                     if (expenseMaxHeight < tmpMaxHeight)
                     {
@@ -1258,7 +1258,7 @@ namespace Front.print
             {
                 Font font = new Font(myDefaultFont.FontFamily.Name, getSingle(expenseInfo, "size_1_0", 20) / 2);
                 int expenseMaxHeight = 0;
-                expenseLabel label = new expenseLabel("Delivery Fee", "配送费", zhExpenseLabelFontSize, enExpenseLabelFontSize);
+                expenseLabel label = new expenseLabel("Delivery Fee", "配送费", enExpenseLabelFontSize, zhExpenseLabelFontSize);
                 int tmpMaxHeight = drawExpenseLabel(drawingPane, label, iPositionY, drawImage.Width, defaultLanguageCode, languageCodeList, myDefaultFont, myDefaultBrush);
                 if (expenseMaxHeight < tmpMaxHeight)
                 {
@@ -1277,7 +1277,7 @@ namespace Front.print
             {
                 Font font = new Font(myDefaultFont.FontFamily.Name, getSingle(expenseInfo, "size_1_0", 20) / 2);
                 int expenseMaxHeight = 0;
-                expenseLabel label = new expenseLabel("Convenience Fee", "平台费", zhExpenseLabelFontSize, enExpenseLabelFontSize);
+                expenseLabel label = new expenseLabel("Convenience Fee", "平台费", enExpenseLabelFontSize, zhExpenseLabelFontSize);
                 int tmpMaxHeight = drawExpenseLabel(drawingPane, label, iPositionY, drawImage.Width, defaultLanguageCode, languageCodeList, myDefaultFont, myDefaultBrush);
                 if (expenseMaxHeight < tmpMaxHeight)
                 {
@@ -1298,11 +1298,11 @@ namespace Front.print
             {
                 Font font = new Font(myDefaultFont.FontFamily.Name, getSingle(expenseInfo, "size_1_0", 20) / 2);
                 int expenseMaxHeight = 0;
-                expenseLabel label = new expenseLabel("Other Fee", "信用卡手续费", zhExpenseLabelFontSize, enExpenseLabelFontSize);
+                expenseLabel label = new expenseLabel("Other Fee", "信用卡手续费", enExpenseLabelFontSize, zhExpenseLabelFontSize);
                 // A configured fee name replaces both the English and the Chinese label.
                 if (this.getString(orderInfo, "transactionFeeName").Length > 0)
                 {
-                    label = new expenseLabel(this.getString(orderInfo, "transactionFeeName").Trim(), this.getString(orderInfo, "transactionFeeName").Trim(), zhExpenseLabelFontSize, enExpenseLabelFontSize);
+                    label = new expenseLabel(this.getString(orderInfo, "transactionFeeName").Trim(), this.getString(orderInfo, "transactionFeeName").Trim(), enExpenseLabelFontSize, zhExpenseLabelFontSize);
                 }
                 int tmpMaxHeight = drawExpenseLabel(drawingPane, label, iPositionY, drawImage.Width, defaultLanguageCode, languageCodeList, myDefaultFont, myDefaultBrush);
                 if (expenseMaxHeight < tmpMaxHeight)
@@ -1322,19 +1322,19 @@ namespace Front.print
             {
                 // The larger size_2_<id> sizes are used only for the Total and the card/cash
                 // block. They start from the size_1 values.
-                float zhExpenseLabelFontSize2 = zhExpenseLabelFontSize;
                 float enExpenseLabelFontSize2 = enExpenseLabelFontSize;
+                float zhExpenseLabelFontSize2 = zhExpenseLabelFontSize;
                 if (expenseInfo.ContainsKey("size_2_" + enLang.ToString()))
                 {
-                    zhExpenseLabelFontSize2 = getSingle(expenseInfo, "size_2_" + enLang.ToString(), 20);
+                    enExpenseLabelFontSize2 = getSingle(expenseInfo, "size_2_" + enLang.ToString(), 20);
                 }
                 if (expenseInfo.ContainsKey("size_2_" + zhLang.ToString()))
                 {
-                    enExpenseLabelFontSize2 = getSingle(expenseInfo, "size_2_" + zhLang.ToString(), 20);
+                    zhExpenseLabelFontSize2 = getSingle(expenseInfo, "size_2_" + zhLang.ToString(), 20);
                 }
                 Font font = new Font(myDefaultFont.FontFamily.Name, getSingle(expenseInfo, "size_2_0", 20) / 2);
                 int expenseMaxHeight = 0;
-                expenseLabel label = new expenseLabel("Total", "总计", zhExpenseLabelFontSize2, enExpenseLabelFontSize2);
+                expenseLabel label = new expenseLabel("Total", "总计", enExpenseLabelFontSize2, zhExpenseLabelFontSize2);
                 int tmpMaxHeight = drawExpenseLabel(drawingPane, label, iPositionY, drawImage.Width, defaultLanguageCode, languageCodeList, myDefaultFont, myDefaultBrush);
                 if (expenseMaxHeight < tmpMaxHeight)
                 {
@@ -1354,15 +1354,15 @@ namespace Front.print
                 //线
                 iPositionY += drawLine(drawingPane, iPositionY, drawImage.Width, pen);
                 iPositionY += 2;
-                float zhExpenseLabelFontSize2 = zhExpenseLabelFontSize;
                 float enExpenseLabelFontSize2 = enExpenseLabelFontSize;
+                float zhExpenseLabelFontSize2 = zhExpenseLabelFontSize;
                 if (expenseInfo.ContainsKey("size_2_" + enLang.ToString()))
                 {
-                    zhExpenseLabelFontSize2 = getSingle(expenseInfo, "size_2_" + enLang.ToString(), 20);
+                    enExpenseLabelFontSize2 = getSingle(expenseInfo, "size_2_" + enLang.ToString(), 20);
                 }
                 if (expenseInfo.ContainsKey("size_2_" + zhLang.ToString()))
                 {
-                    enExpenseLabelFontSize2 = getSingle(expenseInfo, "size_2_" + zhLang.ToString(), 20);
+                    zhExpenseLabelFontSize2 = getSingle(expenseInfo, "size_2_" + zhLang.ToString(), 20);
                 }
                 Font font = new Font(myDefaultFont.FontFamily.Name, getSingle(expenseInfo, "size_2_0", 20) / 2);
                 int pMaxHeight = 0;
