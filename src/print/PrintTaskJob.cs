@@ -62,17 +62,17 @@ namespace Front.print
 
             //订单菜品列表
             ArrayList list = new ArrayList();
-            object[] obj2 = this.getObjectList(orderInfo, "orderMealInfoVOList");
-            if (obj2.Length < 1)
+            object[] orderMeals = this.getObjectList(orderInfo, "orderMealInfoVOList");
+            if (orderMeals.Length < 1)
             {
                 throw new Exception("订单的菜品信息不存在:" + orderId);
             }
-            foreach (object obj3 in obj2)
+            foreach (object orderMeal in orderMeals)
             {
-                Dictionary<string, object> mealInfo = obj3 as Dictionary<string, object>;
+                Dictionary<string, object> mealInfo = orderMeal as Dictionary<string, object>;
                 if (mealInfo == null)
                 {
-                    throw new Exception("订单菜品信息结构不正确:" + orderId + "===>" + jsonSerial.Serialize(obj3));
+                    throw new Exception("订单菜品信息结构不正确:" + orderId + "===>" + jsonSerial.Serialize(orderMeal));
                 }
 
                 //只保留属于当前打印方案的菜品
@@ -95,7 +95,7 @@ namespace Front.print
                     // mealPrintingSchemeIds are never printed for any scheme.
                     if (Array.Exists<object>(this.getObjectList(mealInfo, "mealPrintingSchemeIds"), item => item.Equals(printInfo["id"])))
                     {
-                        list.Add(obj3);
+                        list.Add(orderMeal);
                     }
                 }
 
@@ -163,35 +163,35 @@ namespace Front.print
                         drawImage(printer, list2, (int)copies, printInfo, orderInfo, score, score.ToString());
                         return;
                     case 2:
-                        foreach (Dictionary<string, object> userOrder in list)
+                        foreach (Dictionary<string, object> meal in list)
                         {
-                            int num8 = this.getInt32(userOrder, "quantity");
-                            for (int i = 0; i < num8; i++)
+                            int quantity = this.getInt32(meal, "quantity");
+                            for (int i = 0; i < quantity; i++)
                             {
                                 // The dish is deep-copied through a JSON round trip, so changing
                                 // the quantity and amounts does not change the dishes stored in
                                 // orderInfo. For example, a dish with quantity 3 and totalAmount
                                 // 900 becomes three dishes of quantity 1 and 300 each, and its
                                 // options are divided by 3 as well.
-                                Dictionary<string, object> now = this.jsonSerial.DeserializeObject(this.jsonSerial.Serialize(userOrder)) as Dictionary<string, object>;
-                                now["quantity"] = 1;
-                                now["totalAmount"] = this.getDecimal(now, "totalAmount") / num8;
-                                foreach (Dictionary<string, object> userTest in this.getObjectList(now, "orderModifierInfoVOList"))
+                                Dictionary<string, object> portion = this.jsonSerial.DeserializeObject(this.jsonSerial.Serialize(meal)) as Dictionary<string, object>;
+                                portion["quantity"] = 1;
+                                portion["totalAmount"] = this.getDecimal(portion, "totalAmount") / quantity;
+                                foreach (Dictionary<string, object> modifier in this.getObjectList(portion, "orderModifierInfoVOList"))
                                 {
-                                    userTest["quantity"] = this.getDecimal(userTest, "quantity") / num8;
-                                    userTest["totalAmount"] = this.getDecimal(userTest, "totalAmount") / num8;
+                                    modifier["quantity"] = this.getDecimal(modifier, "quantity") / quantity;
+                                    modifier["totalAmount"] = this.getDecimal(modifier, "totalAmount") / quantity;
                                 }
-                                list2.Add(now);
+                                list2.Add(portion);
                             }
                         }
                         drawImage(printer, list2, (int)copies, printInfo, orderInfo, score, score.ToString());
                         return;
                     case 3:
-                        foreach (Dictionary<string, object> printIndex in list)
+                        foreach (Dictionary<string, object> meal in list)
                         {
                             PrintIndex++;
                             list2.Clear();
-                            list2.Add(printIndex);
+                            list2.Add(meal);
                             // Each dish is printed as its own ticket. The suffix numbers the
                             // tickets within this print, for example "12-1", "12-2" and so on.
                             drawImage(printer, list2, (int)copies, printInfo, orderInfo, score, score.ToString() + "-" + PrintIndex.ToString());
@@ -199,25 +199,25 @@ namespace Front.print
                         break;
                     case 4:
                         PrintIndex = 0;
-                        foreach (Dictionary<string, object> cur in list)
+                        foreach (Dictionary<string, object> meal in list)
                         {
-                            int num8 = this.getInt32(cur, "quantity");
-                            for (int i = 0; i < num8; i++)
+                            int quantity = this.getInt32(meal, "quantity");
+                            for (int i = 0; i < quantity; i++)
                             {
-                                Dictionary<string, object> now = this.jsonSerial.DeserializeObject(this.jsonSerial.Serialize(cur)) as Dictionary<string, object>;
-                                now["quantity"] = 1;
-                                now["totalAmount"] = this.getDecimal(now, "totalAmount") / num8;
-                                foreach (Dictionary<string, object> curTest in this.getObjectList(now, "orderModifierInfoVOList"))
+                                Dictionary<string, object> portion = this.jsonSerial.DeserializeObject(this.jsonSerial.Serialize(meal)) as Dictionary<string, object>;
+                                portion["quantity"] = 1;
+                                portion["totalAmount"] = this.getDecimal(portion, "totalAmount") / quantity;
+                                foreach (Dictionary<string, object> modifier in this.getObjectList(portion, "orderModifierInfoVOList"))
                                 {
-                                    curTest["quantity"] = this.getDecimal(curTest, "quantity") / num8;
-                                    curTest["totalAmount"] = this.getDecimal(curTest, "totalAmount") / num8;
+                                    modifier["quantity"] = this.getDecimal(modifier, "quantity") / quantity;
+                                    modifier["totalAmount"] = this.getDecimal(modifier, "totalAmount") / quantity;
                                 }
                                 // One ticket is printed per portion, numbered across all dishes.
                                 // For example, dishes with quantities 2 and 1 give the tickets -1,
                                 // -2 and -3.
                                 PrintIndex++;
                                 list2.Clear();
-                                list2.Add(now);
+                                list2.Add(portion);
                                 drawImage(printer, list2, (int)copies, printInfo, orderInfo, score, score.ToString() + "-" + PrintIndex.ToString());
                             }
                         }
@@ -261,18 +261,18 @@ namespace Front.print
             //打印纸长度
             int mPaperLength = 1024 * 15;
             /////////重新设置打印
-            int bangding = mPrintImageWidth / 100;
+            int scale = mPrintImageWidth / 100;
             // A print width below 100 would make the scale 0, so the scale never drops below 1.
-            if (bangding < 1)
+            if (scale < 1)
             {
-                bangding = 1;
+                scale = 1;
             }
-            // bangding is 200 / 100 = 2, so the canvas is 576 x 30720 pixels at 203.2 dpi (Mono's
+            // scale is 200 / 100 = 2, so the canvas is 576 x 30720 pixels at 203.2 dpi (Mono's
             // GDI+ draws on no bitmap side longer than 32767 pixels). The
             // height is only an upper bound. Everything in the ticket has to fit inside it, and
             // later only the part down to iPositionY + 80 is used.
-            using Bitmap drawImage = new Bitmap(mPaperWidth * bangding, mPaperLength * bangding);
-            drawImage.SetResolution(mResolution * bangding, mResolution * bangding);
+            using Bitmap drawImage = new Bitmap(mPaperWidth * scale, mPaperLength * scale);
+            drawImage.SetResolution(mResolution * scale, mResolution * scale);
             //获取画布
             using Graphics drawingPane = Graphics.FromImage(drawImage);
             // All positions here are in device pixels of the bitmap. iPositionY is the running
@@ -290,7 +290,8 @@ namespace Front.print
             /// </summary>
             object[] languageIds = this.getObjectList(printInfo, "languageIds");
             // Both arrays are sized by the configured ids. Ids without an entry in
-            // languageCodeByIdMap are skipped, and both arrays are then cut to the i3 filled slots.
+            // languageCodeByIdMap are skipped, and both arrays are then cut to the languageCount
+            // filled slots.
             languageEntity[] languageCodes = new languageEntity[languageIds.Length];
             String[] languageCodeList = new String[languageIds.Length];
             Dictionary<string, object> languageCodeByIdMap = this.getDict(printInfo, "languageCodeByIdMap");
@@ -298,7 +299,7 @@ namespace Front.print
             string defaultLanguageCode = "";
             int enLang = 0;
             int zhLang = 0;
-            int i3 = 0;
+            int languageCount = 0;
             //配置文件中的LanguageIds转换成实际的code
             foreach (object tmpLanguageId in languageIds)
             {
@@ -308,7 +309,7 @@ namespace Front.print
                     // "zh_Hans " becomes "zh-hans". All the Chinese checks below compare against
                     // "zh-hans" and the English check compares against "en".
                     string tmpLanguageCode = languageCodeByIdMap[tmpLanguageId.ToString()].ToString().Replace("_", "-").Trim().ToLower();
-                    languageCodes[i3] = new languageEntity(tmpLanguageCode, Convert.ToInt32(tmpLanguageId));
+                    languageCodes[languageCount] = new languageEntity(tmpLanguageCode, Convert.ToInt32(tmpLanguageId));
                     // The first language id that maps to a code becomes the default language, and
                     // it decides the fixed labels and date words throughout the ticket. An id of 0
                     // is treated as "not set yet".
@@ -325,27 +326,27 @@ namespace Front.print
                     {
                         zhLang = Convert.ToInt32(tmpLanguageId);
                     }
-                    languageCodeList[i3] = tmpLanguageCode;
-                    i3++;
+                    languageCodeList[languageCount] = tmpLanguageCode;
+                    languageCount++;
                 }
             }
-            Array.Resize(ref languageCodes, i3);
-            Array.Resize(ref languageCodeList, i3);
+            Array.Resize(ref languageCodes, languageCount);
+            Array.Resize(ref languageCodeList, languageCount);
             //费用字典
-            Dictionary<string, string> expenseChange = new Dictionary<string, string>();
-            expenseChange.Add("salesTax", "消费税");
-            expenseChange.Add("alcoholTax", "酒水税");
-            expenseChange.Add("environmentalTax", "环保税");
-            expenseChange.Add("wineTax", "红酒税");
-            expenseChange.Add("taxExempt", "免税");
+            Dictionary<string, string> zhTaxNames = new Dictionary<string, string>();
+            zhTaxNames.Add("salesTax", "消费税");
+            zhTaxNames.Add("alcoholTax", "酒水税");
+            zhTaxNames.Add("environmentalTax", "环保税");
+            zhTaxNames.Add("wineTax", "红酒税");
+            zhTaxNames.Add("taxExempt", "免税");
 
 
-            Dictionary<string, string> expenseChange2 = new Dictionary<string, string>();
-            expenseChange2.Add("salesTax", "Sales Tax");
-            expenseChange2.Add("alcoholTax", "Alcohol Tax");
-            expenseChange2.Add("environmentalTax", "Environmental Tax");
-            expenseChange2.Add("wineTax", "Wine Tax");
-            expenseChange2.Add("taxExempt", "Tax-exempt");
+            Dictionary<string, string> enTaxNames = new Dictionary<string, string>();
+            enTaxNames.Add("salesTax", "Sales Tax");
+            enTaxNames.Add("alcoholTax", "Alcohol Tax");
+            enTaxNames.Add("environmentalTax", "Environmental Tax");
+            enTaxNames.Add("wineTax", "Wine Tax");
+            enTaxNames.Add("taxExempt", "Tax-exempt");
             //支付状态字典
             Dictionary<string, statusEntity> payStatusDic = new Dictionary<string, statusEntity>();
             payStatusDic.Add("1", new statusEntity("notPaid", "未支付", "Unpaid", 1, true));
@@ -466,21 +467,21 @@ namespace Front.print
             }
             #endregion
             #region==================订单信息开始==================
-            Dictionary<string, object> orderInfo2 = this.getDict(ticketConfig, "order");
-            if (this.getBool(orderInfo2, "showPart"))
+            Dictionary<string, object> orderPartInfo = this.getDict(ticketConfig, "order");
+            if (this.getBool(orderPartInfo, "showPart"))
             {
                 // The order sort number, the ticket number at x 160 and the channel names in the
                 // right third all share one row. The row advances by the tallest of the three.
                 int iOrderSnMaxHeight = 0;
-                if (this.getBool(orderInfo2, "orderSort"))
+                if (this.getBool(orderPartInfo, "orderSort"))
                 {
-                    Font tmpFont = new Font(myDefaultFont.FontFamily.Name, getSingle(orderInfo2, "size_2_0", 20) / 2);
+                    Font tmpFont = new Font(myDefaultFont.FontFamily.Name, getSingle(orderPartInfo, "size_2_0", 20) / 2);
                     iOrderSnMaxHeight = drawAndReturnHeight(drawingPane, "#" + this.getString(orderInfo, "orderSort"), tmpFont, myDefaultBrush, 0, iPositionY, drawImage.Width, "left");
                     iOrderSnMaxHeight += 2;
                 }
-                if (this.getBool(orderInfo2, "ticketNum"))
+                if (this.getBool(orderPartInfo, "ticketNum"))
                 {
-                    Font font = new Font(myDefaultFont.FontFamily.Name, getSingle(orderInfo2, "size_2_0", 20) / 2);
+                    Font font = new Font(myDefaultFont.FontFamily.Name, getSingle(orderPartInfo, "size_2_0", 20) / 2);
                     int iTicketMaxHeight = drawAndReturnHeight(drawingPane, this.getString(orderInfo, "ticketNum"), font, myDefaultBrush, 160, iPositionY, drawImage.Width - 160, "left");
                     iTicketMaxHeight += 2;
                     if (iTicketMaxHeight > iOrderSnMaxHeight)
@@ -488,17 +489,17 @@ namespace Front.print
                         iOrderSnMaxHeight = iTicketMaxHeight;
                     }
                 }
-                if (this.getBool(orderInfo2, "orderType"))
+                if (this.getBool(orderPartInfo, "orderType"))
                 {
-                    Font font = new Font(myDefaultFont.FontFamily.Name, getSingle(orderInfo2, "size_2_0", 20) / 2);
+                    Font font = new Font(myDefaultFont.FontFamily.Name, getSingle(orderPartInfo, "size_2_0", 20) / 2);
                     int expenseMaxHeight = 0;
                     foreach (string tmpPrintOrderChannelName in PrintOrderChannelNameLanguageMap.Keys)
                     {
                         int languageId = PrintOrderChannelNameLanguageMap[tmpPrintOrderChannelName];
                         Font tmpFont = (Font)font.Clone();
-                        if (orderInfo2.ContainsKey("size_2_" + languageId.ToString()))
+                        if (orderPartInfo.ContainsKey("size_2_" + languageId.ToString()))
                         {
-                            tmpFont = new Font(myDefaultFont.FontFamily.Name, getSingle(orderInfo2, "size_2_" + languageId.ToString(), 20) / 2);
+                            tmpFont = new Font(myDefaultFont.FontFamily.Name, getSingle(orderPartInfo, "size_2_" + languageId.ToString(), 20) / 2);
                         }
                         // Channel names are stacked in the right third of the width. For example,
                         // with a width of 576 they start at x 384 in a column 192 wide.
@@ -514,14 +515,14 @@ namespace Front.print
                 //end
                 //new line
                 iOrderSnMaxHeight = 0;
-                if (this.getBool(orderInfo2, "channel"))
+                if (this.getBool(orderPartInfo, "channel"))
                 {
                     float channelFontSize = 20f;
                     try
                     {
                         // A size key for the default language that cannot be converted leaves the
                         // size at 20, which is 10 pt.
-                        channelFontSize = getSingle(orderInfo2, "size_1_" + defaultLanguageId.ToString(), 20);
+                        channelFontSize = getSingle(orderPartInfo, "size_1_" + defaultLanguageId.ToString(), 20);
                     }
                     catch { };
                     Font font = new Font(myDefaultFont.FontFamily.Name, channelFontSize / 2);
@@ -537,14 +538,14 @@ namespace Front.print
                     iOrderSnMaxHeight = drawAndReturnHeight(drawingPane, channelText, font, myDefaultBrush, 0, iPositionY, drawImage.Width, "left");
                     iOrderSnMaxHeight += 2;
                 }
-                if (this.getBool(orderInfo2, "createTime"))
+                if (this.getBool(orderPartInfo, "createTime"))
                 {
-                    Font font = new Font(myDefaultFont.FontFamily.Name, getSingle(orderInfo2, "size_1_0", 20) / 2);
+                    Font font = new Font(myDefaultFont.FontFamily.Name, getSingle(orderPartInfo, "size_1_0", 20) / 2);
                     // createTime is in milliseconds and is divided by 1000 before it is converted.
                     // The AM/PM replacements make Chinese-culture morning and afternoon markers
                     // print in English. The time starts at x 160 when the channel text takes the
                     // left side.
-                    iOrderSnMaxHeight = drawAndReturnHeight(drawingPane, Time.GetTime(Convert.ToString(getInt64(orderInfo, "createTime") / 1000)).ToString("MM/dd/yy hh:mm tt").Replace("上午", "AM").Replace("下午", "PM"), font, myDefaultBrush, this.getBool(orderInfo2, "channel") ? 160 : 0, iPositionY, drawImage.Width, "left");
+                    iOrderSnMaxHeight = drawAndReturnHeight(drawingPane, Time.GetTime(Convert.ToString(getInt64(orderInfo, "createTime") / 1000)).ToString("MM/dd/yy hh:mm tt").Replace("上午", "AM").Replace("下午", "PM"), font, myDefaultBrush, this.getBool(orderPartInfo, "channel") ? 160 : 0, iPositionY, drawImage.Width, "left");
                     iOrderSnMaxHeight += 2;
                 }
                 iPositionY += iOrderSnMaxHeight;
@@ -601,7 +602,7 @@ namespace Front.print
             #endregion
             #region==================菜品信息开始==================
             Dictionary<string, object> mealInfo = this.getDict(ticketConfig, "meal");
-            Dictionary<string, object> orderIfo = this.getDict(ticketConfig, "other");
+            Dictionary<string, object> otherInfo = this.getDict(ticketConfig, "other");
             if (this.getBool(mealInfo, "showPart"))
             {
                 foreach (Dictionary<string, object> meal in mealList)
@@ -612,12 +613,12 @@ namespace Front.print
                     }
                     //优化选项价格也要算进去
                     decimal mTotalAmount = this.getDecimal(meal, "totalAmount");
-                    foreach (Dictionary<string, object> mealTest in this.getObjectList(meal, "orderModifierInfoVOList"))
+                    foreach (Dictionary<string, object> modifier in this.getObjectList(meal, "orderModifierInfoVOList"))
                     {
-                        mTotalAmount += this.getDecimal(mealTest, "totalAmount");
+                        mTotalAmount += this.getDecimal(modifier, "totalAmount");
                     }
                     //菜品为0元的服务费服务员的配置控制
-                    if (!(mTotalAmount == 0) || this.getBool(orderIfo, "showMealPrice0"))
+                    if (!(mTotalAmount == 0) || this.getBool(otherInfo, "showMealPrice0"))
                     {
                         mTotalAmount = this.getDecimal(meal, "totalAmount");
                         int iMaxHeight = 0;
@@ -634,7 +635,7 @@ namespace Front.print
                             }
                             hasMealQTY = true;
                         }
-                        int hasMealMoneyMaxHeight = 0;
+                        int mealMoneyWidth = 0;
                         if (this.getBool(mealInfo, "mealPrice"))
                         {
                             Font font = new Font(myDefaultFont.FontFamily.Name, getSingle(mealInfo, "size_2_0", 20) / 2);
@@ -643,7 +644,7 @@ namespace Front.print
                             int tmpHeight = (int)mealMoney.Height + 2;
                             // The width of the price is kept so the dish name column stops before
                             // the price on the right.
-                            hasMealMoneyMaxHeight = (int)mealMoney.Width;
+                            mealMoneyWidth = (int)mealMoney.Width;
                             if (tmpHeight > iMaxHeight)
                             {
                                 iMaxHeight = tmpHeight;
@@ -716,7 +717,7 @@ namespace Front.print
                                     // The names stack vertically in a column that starts after the
                                     // 70-pixel quantity column when a quantity is printed and ends
                                     // before the price.
-                                    tmpMaxHeight += drawAndReturnHeight(drawingPane, languageName, tmpFont, myDefaultBrush, hasMealQTY ? 70 : 0, iPositionY + tmpMaxHeight, drawImage.Width - (hasMealQTY ? 70 : 0) - (this.getBool(mealInfo, "mealPrice") ? hasMealMoneyMaxHeight : 0), "left");
+                                    tmpMaxHeight += drawAndReturnHeight(drawingPane, languageName, tmpFont, myDefaultBrush, hasMealQTY ? 70 : 0, iPositionY + tmpMaxHeight, drawImage.Width - (hasMealQTY ? 70 : 0) - (this.getBool(mealInfo, "mealPrice") ? mealMoneyWidth : 0), "left");
                                     tmpMaxHeight += 2;
                                 }
                             }
@@ -734,7 +735,7 @@ namespace Front.print
                                 // When no name was gathered, one base name is printed. On kitchen
                                 // tickets the kitchen name comes first and the dish name is the
                                 // fallback.
-                                tmpMaxHeight += drawAndReturnHeight(drawingPane, tmpMealName, font, myDefaultBrush, hasMealQTY ? 70 : 0, iPositionY + tmpMaxHeight, drawImage.Width - (hasMealQTY ? 70 : 0) - (this.getBool(mealInfo, "mealPrice") ? hasMealMoneyMaxHeight + 5 : 0), "left");
+                                tmpMaxHeight += drawAndReturnHeight(drawingPane, tmpMealName, font, myDefaultBrush, hasMealQTY ? 70 : 0, iPositionY + tmpMaxHeight, drawImage.Width - (hasMealQTY ? 70 : 0) - (this.getBool(mealInfo, "mealPrice") ? mealMoneyWidth + 5 : 0), "left");
                                 tmpMaxHeight += 2;
                             }
                             tmpMaxHeight += 2;
@@ -745,8 +746,8 @@ namespace Front.print
                             //规格
                             if (meal.ContainsKey("mealSpecification"))
                             {
-                                Dictionary<string, object> meal_list = this.getDict(meal, "mealSpecification");
-                                if (meal_list != null && this.getString(meal_list, "name").Length > 0)
+                                Dictionary<string, object> specificationInfo = this.getDict(meal, "mealSpecification");
+                                if (specificationInfo != null && this.getString(specificationInfo, "name").Length > 0)
                                 {
                                     font = new Font(myDefaultFont.FontFamily.Name, getSingle(mealInfo, "size_1_0", 20) / 2);
                                     ArrayList mealModifierOptioneSpecificationList = new ArrayList();
@@ -763,7 +764,7 @@ namespace Front.print
                                         }
                                         else
                                         {
-                                            specification = this.getString(meal_list, "name");
+                                            specification = this.getString(specificationInfo, "name");
                                         }
                                         if (!string.IsNullOrEmpty(specification) && !mealModifierOptioneSpecificationLanguageMap.ContainsKey(specification))
                                         {
@@ -830,26 +831,26 @@ namespace Front.print
                                         if (this.getObject(meal, "orderModifierInfoVOList") is object[])
                                         {
                                             font = new Font(myDefaultFont.FontFamily.Name, getSingle(mealInfo, "size_1_0", 20) / 2);
-                                            foreach (Dictionary<string, object> mtmp in this.getObjectList(meal, "orderModifierInfoVOList"))
+                                            foreach (Dictionary<string, object> modifier in this.getObjectList(meal, "orderModifierInfoVOList"))
                                             {
                                                 // Options that carry a list of scheme ids are
                                                 // printed only on tickets for a scheme in that list,
                                                 // and the ids are compared as strings. Options
                                                 // without such a list always print.
-                                                if (this.getObject(mtmp, "modifierOptionPrintingSchemeIds") is object[])
+                                                if (this.getObject(modifier, "modifierOptionPrintingSchemeIds") is object[])
                                                 {
                                                     //配置值
-                                                    object[] modifierOptionPrintingSchemeIds = this.getObjectList(mtmp, "modifierOptionPrintingSchemeIds");
-                                                    bool hasPMethod = false;
+                                                    object[] modifierOptionPrintingSchemeIds = this.getObjectList(modifier, "modifierOptionPrintingSchemeIds");
+                                                    bool inThisScheme = false;
                                                     foreach (object tmpId in modifierOptionPrintingSchemeIds)
                                                     {
                                                         if (tmpId != null && tmpId.ToString() == this.getString(printInfo, "id"))
                                                         {
-                                                            hasPMethod = true;
+                                                            inThisScheme = true;
                                                             break;
                                                         }
                                                     }
-                                                    if (!hasPMethod)
+                                                    if (!inThisScheme)
                                                     {
                                                         continue;
                                                     }
@@ -864,7 +865,7 @@ namespace Front.print
                                                 // reserved so the option names stop before it.
                                                 if (this.getBool(mealInfo, "mealPrice") && this.getString(meal, "materialPriceHideEnable") == "0")
                                                 {
-                                                    text1 = text1 + " $" + Convert.ToDecimal(this.getDecimal(mtmp, "totalAmount") / 100).ToString("0.00");
+                                                    text1 = text1 + " $" + Convert.ToDecimal(this.getDecimal(modifier, "totalAmount") / 100).ToString("0.00");
                                                     SizeF tmpFontSize = drawAndReturnSize(drawingPane, text1, font, myDefaultBrush, iPositionX, iPositionY + iMaxHeight, drawImage.Width - iPositionX, nMealMaxHeight, "right");
                                                     if (nMealMaxHeight < (int)tmpFontSize.Height)
                                                     {
@@ -876,14 +877,14 @@ namespace Front.print
                                                 // integer division. For example, an option quantity
                                                 // of 4 on a dish quantity of 2 prints "+2". When the
                                                 // dish has no quantity key, it counts as 1.
-                                                text1 = "+" + Convert.ToString(this.getInt32(mtmp, "quantity") / this.getInt32(meal, "quantity", 1));
+                                                text1 = "+" + Convert.ToString(this.getInt32(modifier, "quantity") / this.getInt32(meal, "quantity", 1));
                                                 ArrayList mealModifierOptioneNameList = new ArrayList();
                                                 Dictionary<string, int> mealModifierOptioneNameLanguageMap = new Dictionary<string, int>();
                                                 bool hasKitLang = false;
                                                 //厨房的英文也要维护呀的。。。
-                                                if (this.getString(printInfo, "type") == "2" && this.getObject(mtmp, "modifierOptionNameLanguages") is Dictionary<string, object>)
+                                                if (this.getString(printInfo, "type") == "2" && this.getObject(modifier, "modifierOptionNameLanguages") is Dictionary<string, object>)
                                                 {
-                                                    Dictionary<string, object> modifierOptionKitchenNameLanguages = this.getDict(mtmp, "modifierOptionKitchenNameLanguages");
+                                                    Dictionary<string, object> modifierOptionKitchenNameLanguages = this.getDict(modifier, "modifierOptionKitchenNameLanguages");
                                                     if (modifierOptionKitchenNameLanguages != null && modifierOptionKitchenNameLanguages.Count > 0)
                                                     {
                                                         foreach (int languageId in languageIds)
@@ -896,7 +897,7 @@ namespace Front.print
                                                             }
                                                             else
                                                             {
-                                                                languageName = this.getString(mtmp, "modifierOptionKitchenName");
+                                                                languageName = this.getString(modifier, "modifierOptionKitchenName");
                                                             }
                                                             if (!string.IsNullOrEmpty(languageName) && !mealModifierOptioneNameLanguageMap.ContainsKey(languageName))
                                                             {
@@ -909,7 +910,7 @@ namespace Front.print
                                                 if (!hasKitLang || mealModifierOptioneNameList.Count <= 0)
                                                 {
                                                     //优化项名称
-                                                    Dictionary<string, object> modifierOptionNameLanguages = this.getDict(mtmp, "modifierOptionNameLanguages");
+                                                    Dictionary<string, object> modifierOptionNameLanguages = this.getDict(modifier, "modifierOptionNameLanguages");
                                                     foreach (int languageId in languageIds)
                                                     {
                                                         hasKitLang = true;
@@ -920,7 +921,7 @@ namespace Front.print
                                                         }
                                                         if (string.IsNullOrEmpty(languageName))
                                                         {
-                                                            languageName = this.getString(mtmp, "modifierName");
+                                                            languageName = this.getString(modifier, "modifierName");
                                                         }
                                                         if (!string.IsNullOrEmpty(languageName) && !mealModifierOptioneNameLanguageMap.ContainsKey(languageName))
                                                         {
@@ -977,13 +978,13 @@ namespace Front.print
                                                 }
                                                 else
                                                 {
-                                                    if (this.getString(printInfo, "type") == "2" && this.getString(mtmp, "modifierOptionKitchenName").Length > 0)
+                                                    if (this.getString(printInfo, "type") == "2" && this.getString(modifier, "modifierOptionKitchenName").Length > 0)
                                                     {
-                                                        text1 += this.getString(mtmp, "modifierOptionKitchenName");
+                                                        text1 += this.getString(modifier, "modifierOptionKitchenName");
                                                     }
                                                     else
                                                     {
-                                                        text1 += this.getString(mtmp, "modifierName");
+                                                        text1 += this.getString(modifier, "modifierName");
                                                     }
                                                     SizeF tmpFontSize2 = drawAndReturnSize(drawingPane, text1, font, myDefaultBrush, iPositionX, iPositionY + iMaxHeight, drawImage.Width - iPositionX - nMealMaxWidth, nMealMaxHeight, "left");
                                                     if (nMealMaxHeight < (int)tmpFontSize2.Height)
@@ -1162,7 +1163,7 @@ namespace Front.print
                         else
                         {
                             string nameKey = this.getString(taxTypeInfo, "nameKey");
-                            taxName = defaultLanguageCode == "zh-hans" ? (expenseChange.ContainsKey(nameKey) ? expenseChange[nameKey].ToString() : "") : ((expenseChange2.ContainsKey(nameKey) ? expenseChange2[nameKey].ToString() : ""));
+                            taxName = defaultLanguageCode == "zh-hans" ? (zhTaxNames.ContainsKey(nameKey) ? zhTaxNames[nameKey].ToString() : "") : ((enTaxNames.ContainsKey(nameKey) ? enTaxNames[nameKey].ToString() : ""));
                         }
                         // The rate is a fraction: rate * 100000000 / 1000000 is rate * 100. For
                         // example, 0.0825 prints "(8.25%)". The "#.######" format drops trailing
@@ -1582,7 +1583,7 @@ namespace Front.print
                 // Only the used part of the tall canvas is copied: the drawn height plus 80 pixels
                 // of margin.
                 using Bitmap drawImageCC = new Bitmap(drawImage.Width, iPositionY + 80);
-                drawImageCC.SetResolution(mResolution * bangding, mResolution * bangding);
+                drawImageCC.SetResolution(mResolution * scale, mResolution * scale);
                 //获取画布
                 using Graphics drawingPaneCC = Graphics.FromImage(drawImageCC);
                 drawingPaneCC.PageUnit = GraphicsUnit.Display;
@@ -1787,10 +1788,9 @@ namespace Front.print
                     // x = (576 - 220) / 2 = 178. A 440x220 source drawn at width 220 comes out 110
                     // high.
                     int space = paperWidth - printImageWidth;
-                    float floatRadio = (float)tmpImage.Width / (float)tmpImage.Height;
-                    float floatRadio2 = (float)printImageWidth / (float)tmpImage.Width;
-                    int queryImageHeight = (int)(tmpImage.Height * floatRadio2);
-                    int pY = space / 2;
+                    float ratio = (float)printImageWidth / (float)tmpImage.Width;
+                    int imageHeight = (int)(tmpImage.Height * ratio);
+                    int imageX = space / 2;
                     // The interpolation, smoothing and pixel offset modes are saved here and
                     // restored after drawing, so the text drawn later on the same canvas is not
                     // rendered with the image settings.
@@ -1800,14 +1800,14 @@ namespace Front.print
                     g.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.Bilinear;
                     g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
                     g.PixelOffsetMode = System.Drawing.Drawing2D.PixelOffsetMode.Half;
-                    g.DrawImage(tmpImage, new RectangleF(pY, y, printImageWidth, queryImageHeight), new RectangleF(0, 0, tmpImage.Width, tmpImage.Height), GraphicsUnit.Pixel);
+                    g.DrawImage(tmpImage, new RectangleF(imageX, y, printImageWidth, imageHeight), new RectangleF(0, 0, tmpImage.Width, tmpImage.Height), GraphicsUnit.Pixel);
                     g.InterpolationMode = oldInterpolationMode;
                     g.SmoothingMode = oldSmoothingMode;
                     g.PixelOffsetMode = oldPixelOffsetMode;
                     g.PageUnit = GraphicsUnit.Display;
                     // The returned height is the scaled height, and the caller adds it to its
                     // running y position.
-                    return queryImageHeight;
+                    return imageHeight;
                 }
             }
             catch (Exception e)
