@@ -161,12 +161,12 @@ namespace Front.mysql
 
                 public override DbScope BeginTransaction()
                 {
-                        return (MySqlScope)SqlScope.BeginTransaction();
+                        return SqlScope.BeginTransaction();
                 }
 
                 public override DbScope BeginTransaction(System.Data.IsolationLevel level)
                 {
-                        return (MySqlScope)SqlScope.BeginTransaction(level);
+                        return SqlScope.BeginTransaction(level);
                 }
 
                 public override void Commit()
@@ -181,7 +181,7 @@ namespace Front.mysql
 
                 public override DbScope EnterQuery()
                 {
-                        return (MySqlScope)SqlScope.EnterQuery();
+                        return SqlScope.EnterQuery();
                 }
 
                 public override DbScope EnterQuery(Lostinet.EnterQuery_Default def)

@@ -83,7 +83,7 @@ namespace Front.print
                         // Scheme ids that arrive as a JSON string are parsed in place. Whatever is
                         // stored under the key has to be an object[] after this step, or the whole
                         // job fails.
-                        mealInfo["mealPrintingSchemeIds"] = this.jsonSerial.DeserializeObject((string)this.getString(mealInfo, "mealPrintingSchemeIds"));
+                        mealInfo["mealPrintingSchemeIds"] = this.jsonSerial.DeserializeObject(this.getString(mealInfo, "mealPrintingSchemeIds"));
                     }
                     if (mealInfo["mealPrintingSchemeIds"].GetType() != typeof(object[]))
                     {
@@ -159,8 +159,7 @@ namespace Front.print
                 switch (nPrintMode)
                 {
                     case 1:
-                        list2 = list;
-                        drawImage(printer, list2, (int)copies, printInfo, orderInfo, score, score.ToString());
+                        drawImage(printer, list, copies, printInfo, orderInfo, score, score.ToString());
                         return;
                     case 2:
                         foreach (Dictionary<string, object> meal in list)
@@ -184,7 +183,7 @@ namespace Front.print
                                 list2.Add(portion);
                             }
                         }
-                        drawImage(printer, list2, (int)copies, printInfo, orderInfo, score, score.ToString());
+                        drawImage(printer, list2, copies, printInfo, orderInfo, score, score.ToString());
                         return;
                     case 3:
                         foreach (Dictionary<string, object> meal in list)
@@ -194,7 +193,7 @@ namespace Front.print
                             list2.Add(meal);
                             // Each dish is printed as its own ticket. The suffix numbers the
                             // tickets within this print, for example "12-1", "12-2" and so on.
-                            drawImage(printer, list2, (int)copies, printInfo, orderInfo, score, score.ToString() + "-" + PrintIndex.ToString());
+                            drawImage(printer, list2, copies, printInfo, orderInfo, score, score.ToString() + "-" + PrintIndex.ToString());
                         }
                         break;
                     case 4:
@@ -218,7 +217,7 @@ namespace Front.print
                                 PrintIndex++;
                                 list2.Clear();
                                 list2.Add(portion);
-                                drawImage(printer, list2, (int)copies, printInfo, orderInfo, score, score.ToString() + "-" + PrintIndex.ToString());
+                                drawImage(printer, list2, copies, printInfo, orderInfo, score, score.ToString() + "-" + PrintIndex.ToString());
                             }
                         }
                         break;
@@ -229,7 +228,7 @@ namespace Front.print
             }
             else if (this.getString(printInfo, "type") != "3")
             {
-                drawImage(printer, list, (int)copies, printInfo, orderInfo, score, score.ToString());
+                drawImage(printer, list, copies, printInfo, orderInfo, score, score.ToString());
             }
         }
         /// <summary>
@@ -640,7 +639,7 @@ namespace Front.print
                         {
                             Font font = new Font(myDefaultFont.FontFamily.Name, getSingle(mealInfo, "size_2_0", 20) / 2);
                             // Amounts are in cents. For example, 1250 prints as "$12.50".
-                            SizeF mealMoney = drawAndReturnSize(drawingPane, "$" + Convert.ToDecimal(mTotalAmount / 100).ToString("0.00"), font, myDefaultBrush, 0, iPositionY, drawImage.Width, "right");
+                            SizeF mealMoney = drawAndReturnSize(drawingPane, "$" + (mTotalAmount / 100).ToString("0.00"), font, myDefaultBrush, 0, iPositionY, drawImage.Width, "right");
                             int tmpHeight = (int)mealMoney.Height + 2;
                             // The width of the price is kept so the dish name column stops before
                             // the price on the right.
@@ -865,7 +864,7 @@ namespace Front.print
                                                 // reserved so the option names stop before it.
                                                 if (this.getBool(mealInfo, "mealPrice") && this.getString(meal, "materialPriceHideEnable") == "0")
                                                 {
-                                                    text1 = text1 + " $" + Convert.ToDecimal(this.getDecimal(modifier, "totalAmount") / 100).ToString("0.00");
+                                                    text1 = text1 + " $" + (this.getDecimal(modifier, "totalAmount") / 100).ToString("0.00");
                                                     SizeF tmpFontSize = drawAndReturnSize(drawingPane, text1, font, myDefaultBrush, iPositionX, iPositionY + iMaxHeight, drawImage.Width - iPositionX, nMealMaxHeight, "right");
                                                     if (nMealMaxHeight < (int)tmpFontSize.Height)
                                                     {
@@ -1163,12 +1162,12 @@ namespace Front.print
                         else
                         {
                             string nameKey = this.getString(taxTypeInfo, "nameKey");
-                            taxName = defaultLanguageCode == "zh-hans" ? (zhTaxNames.ContainsKey(nameKey) ? zhTaxNames[nameKey].ToString() : "") : ((enTaxNames.ContainsKey(nameKey) ? enTaxNames[nameKey].ToString() : ""));
+                            taxName = defaultLanguageCode == "zh-hans" ? (zhTaxNames.ContainsKey(nameKey) ? zhTaxNames[nameKey] : "") : (enTaxNames.ContainsKey(nameKey) ? enTaxNames[nameKey] : "");
                         }
                         // The rate is a fraction: rate * 100000000 / 1000000 is rate * 100. For
                         // example, 0.0825 prints "(8.25%)". The "#.######" format drops trailing
                         // zeros, and a rate of 0 prints "(%)".
-                        taxName += "(" + Convert.ToDecimal(this.getDecimal(taxTypeInfo, "rate") * 100000000 / 1000000).ToString("#.######") + "%)";
+                        taxName += "(" + (this.getDecimal(taxTypeInfo, "rate") * 100000000 / 1000000).ToString("#.######") + "%)";
                         int tmpMaxHeightT = drawAndReturnHeight(drawingPane, taxName, new Font(myDefaultFont.FontFamily.Name, enExpenseLabelFontSize / 2), myDefaultBrush, 0, iPositionY, drawImage.Width, "left");
                         if (expenseMaxHeight < tmpMaxHeightT)
                         {
@@ -1561,7 +1560,7 @@ namespace Front.print
             // saved area includes that extra space at the end.
             drawingPane.DrawString("..", myDefaultFont, myDefaultBrush, 0, iPositionY);
             //是否打印
-            if (printer == null || this._iniFile.IniReadvalue("PRINTER", "TOIMAGE", (object)"FALSE") == "TRUE")
+            if (printer == null || this._iniFile.IniReadvalue("PRINTER", "TOIMAGE", "FALSE") == "TRUE")
             {
                 //创建打印文件夹
                 string printer_image_folder = System.IO.Path.Combine(System.Windows.Forms.Application.StartupPath, "printer_image");
@@ -1788,7 +1787,7 @@ namespace Front.print
                     // x = (576 - 220) / 2 = 178. A 440x220 source drawn at width 220 comes out 110
                     // high.
                     int space = paperWidth - printImageWidth;
-                    float ratio = (float)printImageWidth / (float)tmpImage.Width;
+                    float ratio = (float)printImageWidth / tmpImage.Width;
                     int imageHeight = (int)(tmpImage.Height * ratio);
                     int imageX = space / 2;
                     // The interpolation, smoothing and pixel offset modes are saved here and

@@ -211,11 +211,8 @@ namespace Front.print
                 height = bitmap.Height - StartY;
             }
 
-            int imgWidth = width;
-            int imgHeight = height;
-
             // Nothing is written when StartY is at or past the bitmap height.
-            if (imgHeight <= 0)
+            if (height <= 0)
             {
                 return;
             }
@@ -226,8 +223,8 @@ namespace Front.print
 
             // Rows are padded to whole bytes. A width of 300 gives 38 bytes, and the last byte
             // holds 4 pixels and 4 zero bits.
-            int maxWidthSize = imgWidth / 8;
-            if (maxWidthSize * 8 < imgWidth)
+            int maxWidthSize = width / 8;
+            if (maxWidthSize * 8 < width)
             {
                 maxWidthSize++;
             }
@@ -237,29 +234,29 @@ namespace Front.print
             // rows give 88,2.
             cmdIntroduceRasterBits[4] = (byte)(maxWidthSize % 256);
             cmdIntroduceRasterBits[5] = (byte)(maxWidthSize / 256);
-            cmdIntroduceRasterBits[6] = (byte)(imgHeight % 256);
-            cmdIntroduceRasterBits[7] = (byte)(imgHeight / 256);
+            cmdIntroduceRasterBits[6] = (byte)(height % 256);
+            cmdIntroduceRasterBits[7] = (byte)(height / 256);
             this.Write(cmdIntroduceRasterBits);
 
-            for (int y = StartY; y < StartY + imgHeight; y++)
+            for (int y = StartY; y < StartY + height; y++)
             {
                 for (int wi = 0; wi < maxWidthSize; wi++)
                 {
                     byte bitstr = 0;
                     for (int w = 0; w < 8; w++)
                     {
-                        if ((wi * 8 + w) < imgWidth)
+                        if ((wi * 8 + w) < width)
                         {
                             Color c = bitmap.GetPixel(wi * 8 + w, y);
                             // A pixel counts as dark if any one channel is 150 or less, so strong
                             // colours print too. The leftmost pixel of each group is bit 7.
                             if (c.R <= 150 || c.G <= 150 || c.B <= 150)
                             {
-                                bitstr = (byte)(bitstr + (byte)(0x80 >> w));
+                                bitstr = (byte)(bitstr + (0x80 >> w));
                             }
                         }
                     }
-                    this.Write(new byte[] { (byte)(bitstr) });
+                    this.Write(new byte[] { bitstr });
                 }
             }
 
