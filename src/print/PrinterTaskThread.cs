@@ -50,7 +50,7 @@ namespace Front.print {
                     lm.content = "开始打印任务线程，待处理行数:" + ds.Tables[0].Rows.Count;
                     UserConfig.globalSqlite.addLog("printerTask", (int)LogType.ERROR, lm);
                     //新增连接失败次数为1的打印机IP暂存队列防止连续尝试连接不同打印机处理打印任务无法become of connect timeout
-                    Dictionary<String, int> tmpPrinterIpConnIntName = new Dictionary<string, int>();
+                    Dictionary<String, int> failedPrinterIps = new Dictionary<string, int>();
                     // A failure in one task is caught per row, so the remaining rows are still
                     // processed.
                     foreach (DataRow dr in ds.Tables[0].Rows) {
@@ -81,7 +81,7 @@ namespace Front.print {
                                                // once. These rows count as errors, but neither
                                                // setPrintSuccess nor setPrintError is called for
                                                // them.
-                                               if (tmpPrinterIpConnIntName.ContainsKey(printerIpCommand))
+                                               if (failedPrinterIps.ContainsKey(printerIpCommand))
                                                {
                                                    lm = UserConfig.getBaseLogMsg();
                                                    lm.content = "打印机IP之前的过程中连接失败，直接跳过:" + printerIpCommand;
@@ -107,7 +107,7 @@ namespace Front.print {
                                                     {
                                                         // This cannot be a duplicate key, because IPs
                                                         // already in the list returned above.
-                                                        tmpPrinterIpConnIntName.Add(printerIpCommand, 1);
+                                                        failedPrinterIps.Add(printerIpCommand, 1);
                                                         throw new Exception("打印机连接失败[" + printerIpCommand + "]");
                                                     }
                                                     else
@@ -281,22 +281,22 @@ namespace Front.print {
                                 UserConfig.globalSqlite.addLog("printerTask", (int)LogType.ERROR, lm);
                             }
                         }
-                        catch (Exception errpd) {
+                        catch (Exception ex) {
                             printErrCnt++;
                             lm = UserConfig.getBaseLogMsg();
-                            lm.content = "打印任务过程中出现错误:" + errpd.ToString();
+                            lm.content = "打印任务过程中出现错误:" + ex.ToString();
                             UserConfig.globalSqlite.addLog("printerTask", (int)LogType.ERROR, lm);
 
-                            UserConfig.globalSqlite.setPrintError(Convert.ToInt64(dr["id"]), errpd.Message, true);
+                            UserConfig.globalSqlite.setPrintError(Convert.ToInt64(dr["id"]), ex.Message, true);
                         }
                     }
 
                     lm = UserConfig.getBaseLogMsg();
                     lm.content = "打印线程正常执行完成:success:" + printSuccessCnt.ToString() + " error:" + printErrCnt.ToString();
                     UserConfig.globalSqlite.addLog("printerTask", (int)LogType.ERROR, lm);
-                } catch (Exception they) {
+                } catch (Exception ex) {
                     LogMsg lmt = UserConfig.getBaseLogMsg();
-                    lmt.content = "处理打印队列任务出时错:" + they.ToString() + printSuccessCnt.ToString() + " error:" + printErrCnt.ToString();
+                    lmt.content = "处理打印队列任务出时错:" + ex.ToString() + printSuccessCnt.ToString() + " error:" + printErrCnt.ToString();
                     UserConfig.globalSqlite.addLog("printerTask", (int)LogType.ERROR, lmt);
                 } finally {
                     // Close errors are ignored so that one bad socket does not stop the others
