@@ -767,8 +767,7 @@ namespace Front
                                             this.sendMsg(jsonSerial.Serialize(syncOrderCmd));
                                         }
                                         //
-                                        DateTime nowdt = DateTime.Now;
-                                        Console.WriteLine(nowdt.ToString("yyyy-MM-dd HH:mm:ss.fff") + "连接成功");
+                                        Console.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "连接成功");
                                         LogMsg l = UserConfig.getBaseLogMsg();
                                         l.content = "WINDOWS端先接收打印任务，放到本地队列:" + responseBody["orderId"].ToString() + ":" + responseBody["score"].ToString();
                                         UserConfig.globalSqlite.addLog("socketHandler", (int)LogType.ERROR, l);
