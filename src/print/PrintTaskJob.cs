@@ -934,12 +934,12 @@ namespace Front.print
 
                                                 // A "*" after the quantity marks that translated
                                                 // names follow.
-                                                SizeF tmpFontSize11 = drawAndReturnSize(drawingPane, text1 + (mealModifierOptioneNameList.Count > 0 ? "*" : ""), font, myDefaultBrush, iPositionX, iPositionY + iMaxHeight, drawImage.Width - iPositionX, "left");
-                                                if (nMealMaxHeight < (int)tmpFontSize11.Height)
+                                                SizeF quantityTextSize = drawAndReturnSize(drawingPane, text1 + (mealModifierOptioneNameList.Count > 0 ? "*" : ""), font, myDefaultBrush, iPositionX, iPositionY + iMaxHeight, drawImage.Width - iPositionX, "left");
+                                                if (nMealMaxHeight < (int)quantityTextSize.Height)
                                                 {
-                                                    nMealMaxHeight = (int)tmpFontSize11.Height;
+                                                    nMealMaxHeight = (int)quantityTextSize.Height;
                                                 }
-                                                iPositionX += (int)tmpFontSize11.Width + 2;
+                                                iPositionX += (int)quantityTextSize.Width + 2;
                                                 int pText = iPositionX;
                                                 if (mealModifierOptioneNameList.Count > 0)
                                                 {
@@ -957,8 +957,8 @@ namespace Front.print
                                                         // at the indent just after the quantity text.
                                                         if (pText != iPositionX)
                                                         {
-                                                            int tmpWidthSS = (int)drawingPane.MeasureString(name, tmpFont).Width;
-                                                            if (tmpWidthSS > drawImage.Width - iPositionX - nMealMaxWidth)
+                                                            int nameWidth = (int)drawingPane.MeasureString(name, tmpFont).Width;
+                                                            if (nameWidth > drawImage.Width - iPositionX - nMealMaxWidth)
                                                             {
                                                                 iMaxHeight += nMealMaxHeight;
                                                                 iMaxHeight += 2;
